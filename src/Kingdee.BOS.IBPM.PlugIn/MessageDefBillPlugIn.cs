@@ -70,7 +70,7 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
             shp.PageId = _messagePageId;
             shp.OpenStyle.ShowType = ShowType.InContainer;
             shp.OpenStyle.TagetKey = "FPanelParticipant";
-            shp.CustomParams.Add("hideMenu", "true");
+            shp.CustomParams.Add("HideMenu", "true");
             shp.CustomParams.Add("BillFormId", formId);
             shp.CustomParams.Add("ServicePara", inputData);
             View.ShowForm(shp);

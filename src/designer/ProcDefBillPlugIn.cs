@@ -12,6 +12,7 @@ using Kingdee.BOS.Core.Base.PlugIn;
 
 namespace Kingdee.BOS.IBPM.PlugIn.Designer
 {
+    using Core = Kingdee.BOS.Core;
     [HotUpdate]
     [Description("流程设计编辑")]
     public class ProcDefBillPlugIn : AbstractBasePlugIn

@@ -170,8 +170,8 @@ namespace Kingdee.BOS.IBPM.PlugIn.ServiceParam
                     HttpResult tokenHttpResult = null;
                     if (authType == "1")
                     {
-                        string clientId = authSettingJSONObject.ContainsKey("clientId") ? ObjectUtils.GetString(authSettingJSONObject["clientId"]) : "";
-                        string clientSecret = authSettingJSONObject.ContainsKey("clientSecret") ? ObjectUtils.GetString(authSettingJSONObject["clientSecret"]) : "";
+                        string clientId = authSettingJSONObject.ContainsKey("ClientID") ? ObjectUtils.GetString(authSettingJSONObject["ClientID"]) : "";
+                        string clientSecret = authSettingJSONObject.ContainsKey("ClientSecret") ? ObjectUtils.GetString(authSettingJSONObject["ClientSecret"]) : "";
                         tokenHttpResult = HttpServiceHelper.SendHttpForOAuth2(tokenURL, @params, clientId, clientSecret, false);
                     }
 

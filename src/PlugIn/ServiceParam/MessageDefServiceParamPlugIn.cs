@@ -66,7 +66,7 @@ namespace Kingdee.BOS.IBPM.PlugIn.ServiceParam
         public override JSONObject GetServiceParaData()
         {
             JSONObject jsonObject = new JSONObject();
-            jsonObject.Put("FormId", this.PlugInHelper.GetBasedataFieldId(this.Model, "FFormId"));
+            jsonObject.Put("FormId", PlugInHelper.GetBasedataFieldId(this.Model, "FFormId"));
             jsonObject.Put("Title", this.Model.GetValue("FTitle"));
             jsonObject.Put("Content", this.Model.GetValue("FContent"));
             jsonObject.Put("ChkEmail", this.Model.GetValue("FChkEmail"));

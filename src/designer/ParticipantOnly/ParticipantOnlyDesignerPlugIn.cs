@@ -17,6 +17,7 @@ using Kingdee.BOS.Resource;
 
 namespace Kingdee.BOS.IBPM.PlugIn.Designer
 {
+    using Core = Kingdee.BOS.Core;
     [Description("流程设计-参与人")]
     [HotUpdate]
     public class ParticipantOnlyDesignerPlugIn : AbstractDynamicFormPlugIn

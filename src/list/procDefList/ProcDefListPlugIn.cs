@@ -16,6 +16,7 @@ using Kingdee.BOS.Core.Metadata;
 
 namespace Kingdee.BOS.IBPM.PlugIn.Designer
 {
+    using Core = Kingdee.BOS.Core;
     [Description("流程设计中心")]
     [HotUpdate]
     public class ProcDefListPlugIn : AbstractListPlugIn

@@ -268,7 +268,7 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
                         }
 
                         express = ChangeConditionsSpecial(express);
-                        var desc = ExpTransHelper.TranslateFormula(Context, _expTransContext, express);
+                        var desc = ExpTransHelper.TranslateFormula(Context, _expTransContext, express, null);
                         View.Model.SetValue("FExpressionDesc", desc.ToString());
                     }
                     break;

@@ -1,0 +1,729 @@
+// Stand-in for the Kingdee BOS Cloud platform: the common filter (Kingdee.BOS.Core.CommonFilter, the filter models of
+// Kingdee.BOS.Model.CommonFilter / .ListFilter, CommonFilterServiceHelper): the compare types and logics of the filter
+// grid, the filter fields of a bill, and the grid's rows written as the host's SQL.
+//
+// The filter grid's rows, as FilterObject.Setting takes them and GetFilterRows gives them back, are a JSON array of
+//   {"Left": "(", "FieldName": "FBillNo", "Compare": "67", "Value": "SO1", "Right": ")", "Logic": "0"}
+// Left / Right: the row's brackets ("", "(", "((" …; ")" …). FieldName: the filter field (FilterField.FieldName).
+// Compare: the compare type's Id (its Name is taken as well). Value: the text typed in; IN / NOT IN take a list
+// separated by commas. Logic: how the row joins the NEXT row, the logic's Id ("0" AND, "1" OR; AND, OR and the names
+// are taken as well); AND when missing, the last row's is not used. A row without FieldName is an empty grid row and is
+// left out.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using Kingdee.BOS.Core.CommonFilter;
+using Kingdee.BOS.Core.DynamicForm;
+using Kingdee.BOS.Core.Metadata;
+using Kingdee.BOS.Core.Metadata.EntityElement;
+using Kingdee.BOS.Core.Metadata.FieldElement;
+using Kingdee.BOS.JSON;
+using Kingdee.BOS.ServiceHelper;
+
+namespace Kingdee.BOS
+{
+    /// <summary>The storage type of a column.</summary>
+    public enum SqlStorageType
+    {
+        SqlVarchar,
+        SqlNvarchar,
+        SqlChar,
+        SqlInt,
+        SqlBigInt,
+        SqlDecimal,
+        SqlDatetime
+    }
+}
+
+namespace Kingdee.BOS.Core.CommonFilter
+{
+    public static class CommonFilterConst
+    {
+        /// <summary>The filter grid control of the filter forms.</summary>
+        public const string ControlKey_FilterGrid = "FFilterGrid";
+
+        public const string JSONKey_CompareTypes = "CompareTypes";
+
+        public const string JSONKey_Logics = "Logics";
+    }
+
+    /// <summary>What a compare type writes: a binary operator, a like pattern, a list, a null test, or a day range.</summary>
+    internal enum CompareKind
+    {
+        Binary,
+        Like,
+        List,
+        Null,
+        Today
+    }
+
+    /// <summary>A compare type of the filter grid: its Id, the Name shown, the SQL Operate.</summary>
+    public class CompareType
+    {
+        internal CompareType(string id, string name, string operate, CompareKind kind, string pattern = null)
+        {
+            Id = id;
+            Name = name;
+            Operate = operate;
+            Kind = kind;
+            Pattern = pattern;
+        }
+
+        public string Id { get; }
+
+        public string Name { get; }
+
+        public string Operate { get; }
+
+        internal CompareKind Kind { get; }
+
+        /// <summary>The like pattern, {0} the value.</summary>
+        internal string Pattern { get; }
+
+        internal JSONObject ToJSONObject()
+        {
+            var json = new JSONObject();
+            json.Put("Id", Id);
+            json.Put("Name", Name);
+            json.Put("Operate", Operate);
+            return json;
+        }
+    }
+
+    /// <summary>A logic joining two rows of the filter grid.</summary>
+    internal class FilterLogic
+    {
+        public FilterLogic(string id, string name, string operate)
+        {
+            Id = id;
+            Name = name;
+            Operate = operate;
+        }
+
+        public string Id { get; }
+
+        public string Name { get; }
+
+        public string Operate { get; }
+
+        public JSONObject ToJSONObject()
+        {
+            var json = new JSONObject();
+            json.Put("Id", Id);
+            json.Put("Name", Name);
+            json.Put("Operate", Operate);
+            return json;
+        }
+    }
+
+    /// <summary>The compare types and logics of the filter grid, named in the user's language.</summary>
+    public class FilterMetaData
+    {
+        internal FilterMetaData(int lcid)
+        {
+            // traditional Chinese writes 於 where simplified writes 于
+            bool traditional = lcid == 3076 || lcid == 1028;
+            Func<string, string> name = s => traditional ? s.Replace("于", "於") : s;
+            CompareTypes = new List<CompareType>
+            {
+                new CompareType("67", name("等于"), "=", CompareKind.Binary),
+                new CompareType("83", name("不等于"), "<>", CompareKind.Binary),
+                new CompareType("21", name("大于"), ">", CompareKind.Binary),
+                new CompareType("22", name("小于"), "<", CompareKind.Binary),
+                new CompareType("36", name("大于等于"), ">=", CompareKind.Binary),
+                new CompareType("39", name("小于等于"), "<=", CompareKind.Binary),
+                new CompareType("17", "包含", "like", CompareKind.Like, "%{0}%"),
+                new CompareType("18", "不包含", "not like", CompareKind.Like, "%{0}%"),
+                new CompareType("60", "左包含", "like", CompareKind.Like, "{0}%"),
+                new CompareType("61", "右包含", "like", CompareKind.Like, "%{0}"),
+                new CompareType("338", "IN", "in", CompareKind.List),
+                new CompareType("339", "NOT IN", "not in", CompareKind.List),
+                new CompareType("32", "为空", "is null", CompareKind.Null),
+                new CompareType("33", "不为空", "is not null", CompareKind.Null),
+                new CompareType("90", "今天", "today", CompareKind.Today)
+            };
+            Logics = new List<FilterLogic>
+            {
+                new FilterLogic("0", traditional ? "並且" : "并且", "AND"),
+                new FilterLogic("1", "或者", "OR")
+            };
+        }
+
+        internal List<CompareType> CompareTypes { get; }
+
+        internal List<FilterLogic> Logics { get; }
+
+        /// <summary>{CompareTypes: [{Id, Name, Operate}], Logics: [{Id, Name, Operate}]}</summary>
+        public JSONObject ToJSONObject()
+        {
+            var json = new JSONObject();
+            json.Put(CommonFilterConst.JSONKey_CompareTypes, new JSONArray(CompareTypes.Select(c => (object)c.ToJSONObject())));
+            json.Put(CommonFilterConst.JSONKey_Logics, new JSONArray(Logics.Select(l => (object)l.ToJSONObject())));
+            return json;
+        }
+
+        /// <summary>The compare type of that Id, else of that Name; null when there is none.</summary>
+        internal CompareType FindCompareType(string idOrName)
+        {
+            if (string.IsNullOrWhiteSpace(idOrName))
+            {
+                return null;
+            }
+            string s = idOrName.Trim();
+            return CompareTypes.FirstOrDefault(c => c.Id == s)
+                ?? CompareTypes.FirstOrDefault(c => string.Equals(c.Name, s, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>The logic of that Id, Operate or Name; AND when empty, null when unknown.</summary>
+        internal FilterLogic FindLogic(string text)
+        {
+            if (string.IsNullOrWhiteSpace(text))
+            {
+                return Logics[0];
+            }
+            string s = text.Trim();
+            return Logics.FirstOrDefault(l => l.Id == s)
+                ?? Logics.FirstOrDefault(l => string.Equals(l.Operate, s, StringComparison.OrdinalIgnoreCase) || string.Equals(l.Name, s, StringComparison.OrdinalIgnoreCase));
+        }
+    }
+
+    /// <summary>A field the filter grid offers.</summary>
+    public class FilterField
+    {
+        public string Key { get; set; }
+
+        /// <summary>The name the filter rows and the SQL use.</summary>
+        public string FieldName { get; set; }
+
+        public LocaleValue Caption { get; set; }
+
+        public string EntityKey { get; set; }
+
+        public LocaleValue EntityCaption { get; set; }
+
+        /// <summary>The value editor of the grid (xtype …).</summary>
+        public JSONObject Editor { get; set; }
+
+        /// <summary>The group of compare types the grid offers for the field.</summary>
+        public string CompareGroupID { get; set; }
+
+        public string DefaultCompareID { get; set; }
+
+        /// <summary>How the value is written: SqlDatetime as {ts''}, SqlDecimal / SqlInt / SqlBigInt as a number, else N''.</summary>
+        public SqlStorageType FieldType { get; set; }
+
+        /// <summary>The kind of metadata element the field comes from.</summary>
+        public string ElementTypeID { get; set; }
+
+        /// <summary>Made from a field of the bill's head entity.</summary>
+        internal bool IsHeadField { get; set; }
+
+        public JSONObject GetJSONObject()
+        {
+            var json = new JSONObject();
+            json.Put("Key", Key);
+            json.Put("FieldName", FieldName);
+            json.Put("Caption", Caption?.ToString());
+            json.Put("EntityKey", EntityKey);
+            json.Put("EntityCaption", EntityCaption?.ToString());
+            json.Put("Editor", Editor);
+            json.Put("CompareGroupID", CompareGroupID);
+            json.Put("DefaultCompareID", DefaultCompareID);
+            json.Put("FieldType", FieldType.ToString());
+            json.Put("ElementTypeID", ElementTypeID);
+            AddJSONProperties(json);
+            return json;
+        }
+
+        protected virtual void AddJSONProperties(JSONObject json)
+        {
+        }
+    }
+
+    /// <summary>A base-data field of the filter grid: its values are picked from the look-up form.</summary>
+    public class FilterLookUpField : FilterField
+    {
+        public Field LookUpField { get; set; }
+
+        /// <summary>The look-up form's property shown for a picked value.</summary>
+        public string SrcFieldName { get; set; }
+
+        protected override void AddJSONProperties(JSONObject json)
+        {
+            json.Put("LookUpFormId", (LookUpField as BaseDataField)?.LookUpObject?.FormId);
+            json.Put("SrcFieldName", SrcFieldName);
+        }
+    }
+
+    /// <summary>A row of the filter grid.</summary>
+    public class FilterRow
+    {
+        internal string LeftBracket { get; set; }
+
+        internal string FieldName { get; set; }
+
+        public CompareType CompareType { get; set; }
+
+        public string Value { get; set; }
+
+        internal string RightBracket { get; set; }
+
+        /// <summary>How the row joins the next one.</summary>
+        internal FilterLogic Logic { get; set; }
+
+        internal JSONObject ToJSONObject()
+        {
+            var json = new JSONObject();
+            json.Put("Left", LeftBracket ?? string.Empty);
+            json.Put("FieldName", FieldName);
+            json.Put("Compare", CompareType?.Id);
+            json.Put("Value", Value ?? string.Empty);
+            json.Put("Right", RightBracket ?? string.Empty);
+            json.Put("Logic", Logic?.Id ?? "0");
+            return json;
+        }
+    }
+
+    /// <summary>The filter of a form: its fields, and the rows of the filter grid (see the file's head for their JSON).</summary>
+    public class FilterObject
+    {
+        private string _setting;
+
+        public FilterMetaData FilterMetaData { get; set; }
+
+        public List<FilterField> AllFilterFieldList { get; } = new List<FilterField>();
+
+        public List<FilterRow> FilterRows { get; set; } = new List<FilterRow>();
+
+        /// <summary>The entities the filter selects from, as the grid has them (",FBillHead,FEntity,").</summary>
+        internal string SelectEntity { get; private set; } = string.Empty;
+
+        private FilterMetaData MetaData => FilterMetaData ?? (FilterMetaData = new FilterMetaData(2052));
+
+        /// <summary>Adds the field; one of the same FieldName is replaced.</summary>
+        public void AddField(FilterField field)
+        {
+            int index = AllFilterFieldList.FindIndex(f => string.Equals(f.FieldName, field.FieldName, StringComparison.OrdinalIgnoreCase));
+            if (index >= 0)
+            {
+                AllFilterFieldList[index] = field;
+            }
+            else
+            {
+                AllFilterFieldList.Add(field);
+            }
+        }
+
+        public void SetSelectEntity(string entityKeys)
+        {
+            SelectEntity = entityKeys ?? string.Empty;
+        }
+
+        /// <summary>The fields of that entity ("FBILLHEAD" is the head, any case) as the grid takes them.</summary>
+        public JSONArray GetFilterFieldListByEntityKey(string entityKey)
+        {
+            bool head = string.Equals(entityKey, "FBillHead", StringComparison.OrdinalIgnoreCase);
+            return new JSONArray(AllFilterFieldList
+                .Where(f => string.Equals(f.EntityKey, entityKey, StringComparison.OrdinalIgnoreCase) || (head && f.IsHeadField))
+                .Select(f => (object)f.GetJSONObject()));
+        }
+
+        /// <summary>Every field as the grid takes them.</summary>
+        public JSONArray GetAllFilterFieldList()
+        {
+            return new JSONArray(AllFilterFieldList.Select(f => (object)f.GetJSONObject()));
+        }
+
+        /// <summary>The grid's rows as JSON text; setting it reads them into FilterRows.</summary>
+        public string Setting
+        {
+            get => _setting;
+            set
+            {
+                FilterRows = ParseRows(value);
+                _setting = value;
+            }
+        }
+
+        /// <summary>The rows for the grid, in the JSON of Setting.</summary>
+        public JSONArray GetFilterRows()
+        {
+            return new JSONArray(FilterRows.Select(r => (object)r.ToJSONObject()));
+        }
+
+        /// <summary>
+        /// The rows as the host's SQL: FBillNo = N'SO1', FName Like N'%a%', FId in (N'1',N'2'), FDate &gt;= {ts'2026-01-01'},
+        /// joined by their logic, with their brackets. currentTime is "now" for the compare types that need it.
+        /// </summary>
+        public string GetFilterSQLString(Context ctx, DateTime? currentTime)
+        {
+            var sql = new StringBuilder();
+            int depth = 0;
+            FilterLogic logic = null;
+            for (int i = 0; i < FilterRows.Count; i++)
+            {
+                FilterRow row = FilterRows[i];
+                int rowNumber = i + 1;
+                FilterField field = FindField(row.FieldName);
+                if (field == null)
+                {
+                    throw new KDBusinessException("FilterFieldNotExist", string.Format("过滤条件第{0}行的字段“{1}”不存在", rowNumber, row.FieldName));
+                }
+                if (row.CompareType == null)
+                {
+                    throw new KDBusinessException("FilterCompareNotExist", string.Format("过滤条件第{0}行没有比较符", rowNumber));
+                }
+                string left = row.LeftBracket ?? string.Empty;
+                string right = row.RightBracket ?? string.Empty;
+                if (left.Any(c => c != '(') || right.Any(c => c != ')'))
+                {
+                    throw new KDBusinessException("FilterBracket", string.Format("过滤条件第{0}行的括号“{1}”“{2}”不正确", rowNumber, left, right));
+                }
+                depth += left.Length - right.Length;
+                if (depth < 0)
+                {
+                    throw new KDBusinessException("FilterBracket", string.Format("过滤条件第{0}行的右括号没有对应的左括号", rowNumber));
+                }
+                if (i > 0)
+                {
+                    sql.Append(' ').Append(logic.Operate).Append(' ');
+                }
+                sql.Append(left).Append(WriteCondition(field, row, currentTime ?? DateTime.Now, rowNumber)).Append(right);
+                logic = row.Logic ?? MetaData.Logics[0];
+            }
+            if (depth != 0)
+            {
+                throw new KDBusinessException("FilterBracket", "过滤条件的左括号与右括号不匹配");
+            }
+            return sql.ToString();
+        }
+
+        private FilterField FindField(string fieldName)
+        {
+            if (string.IsNullOrWhiteSpace(fieldName))
+            {
+                return null;
+            }
+            return AllFilterFieldList.FirstOrDefault(f => string.Equals(f.FieldName, fieldName, StringComparison.OrdinalIgnoreCase))
+                ?? AllFilterFieldList.FirstOrDefault(f => string.Equals(f.Key, fieldName, StringComparison.OrdinalIgnoreCase));
+        }
+
+        private static string WriteCondition(FilterField field, FilterRow row, DateTime now, int rowNumber)
+        {
+            string name = field.FieldName;
+            string value = row.Value ?? string.Empty;
+            CompareType compare = row.CompareType;
+            switch (compare.Kind)
+            {
+                case CompareKind.Like:
+                    string like = compare.Operate == "not like" ? "Not Like" : "Like";
+                    return string.Format("{0} {1} N'{2}'", name, like, Quote(string.Format(compare.Pattern, value)));
+                case CompareKind.List:
+                    List<string> items = value.Split(new[] { ',', '，' }, StringSplitOptions.RemoveEmptyEntries)
+                        .Select(s => s.Trim()).Where(s => s.Length > 0).ToList();
+                    if (items.Count == 0)
+                    {
+                        throw new KDBusinessException("FilterValueEmpty", string.Format("过滤条件第{0}行“{1}”的{2}没有值", rowNumber, field.Caption, compare.Name));
+                    }
+                    return string.Format("{0} {1} ({2})", name, compare.Operate, string.Join(",", items.Select(s => WriteValue(field, s, rowNumber))));
+                case CompareKind.Null:
+                    return string.Format("{0} {1}", name, compare.Operate.ToUpperInvariant());
+                case CompareKind.Today:
+                    return string.Format("({0} >= {1} AND {0} < {2})", name, WriteDate(now.Date), WriteDate(now.Date.AddDays(1)));
+                default:
+                    return string.Format("{0} {1} {2}", name, compare.Operate, WriteValue(field, value, rowNumber));
+            }
+        }
+
+        private static string WriteValue(FilterField field, string value, int rowNumber)
+        {
+            switch (field.FieldType)
+            {
+                case SqlStorageType.SqlDatetime:
+                    if (!DateTime.TryParse(value, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime date))
+                    {
+                        throw new KDBusinessException("FilterValueNotDate", string.Format("过滤条件第{0}行“{1}”的值“{2}”不是日期", rowNumber, field.Caption, value));
+                    }
+                    return WriteDate(date);
+                case SqlStorageType.SqlDecimal:
+                case SqlStorageType.SqlInt:
+                case SqlStorageType.SqlBigInt:
+                    if (!decimal.TryParse(value, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal number))
+                    {
+                        throw new KDBusinessException("FilterValueNotNumber", string.Format("过滤条件第{0}行“{1}”的值“{2}”不是数字", rowNumber, field.Caption, value));
+                    }
+                    return number.ToString(CultureInfo.InvariantCulture);
+                default:
+                    return "N'" + Quote(value) + "'";
+            }
+        }
+
+        private static string WriteDate(DateTime date)
+        {
+            string format = date.TimeOfDay == TimeSpan.Zero ? "yyyy-MM-dd" : "yyyy-MM-dd HH:mm:ss";
+            return "{ts'" + date.ToString(format, CultureInfo.InvariantCulture) + "'}";
+        }
+
+        private static string Quote(string value) => value.Replace("'", "''");
+
+        private List<FilterRow> ParseRows(string setting)
+        {
+            var rows = new List<FilterRow>();
+            if (string.IsNullOrWhiteSpace(setting))
+            {
+                return rows;
+            }
+            JSONArray items;
+            try
+            {
+                items = JSONArray.Parse(setting);
+            }
+            catch (Exception ex) when (ex is Newtonsoft.Json.JsonException || ex is InvalidCastException)
+            {
+                throw new KDBusinessException("FilterSetting", "过滤条件不是过滤表格的行：" + ex.Message);
+            }
+            int rowNumber = 0;
+            foreach (object item in items)
+            {
+                rowNumber++;
+                var json = item as JSONObject;
+                if (json == null)
+                {
+                    throw new KDBusinessException("FilterSetting", string.Format("过滤条件第{0}行不是过滤表格的行", rowNumber));
+                }
+                string fieldName = Text(json.Get("FieldName"));
+                if (string.IsNullOrWhiteSpace(fieldName))
+                {
+                    continue;
+                }
+                string compareText = Text(json.Get("Compare"));
+                CompareType compare = MetaData.FindCompareType(compareText);
+                if (compare == null)
+                {
+                    throw new KDBusinessException("FilterCompareNotExist", string.Format("过滤条件第{0}行的比较符“{1}”不存在", rowNumber, compareText));
+                }
+                string logicText = Text(json.Get("Logic"));
+                FilterLogic logic = MetaData.FindLogic(logicText);
+                if (logic == null)
+                {
+                    throw new KDBusinessException("FilterLogicNotExist", string.Format("过滤条件第{0}行的逻辑“{1}”不存在", rowNumber, logicText));
+                }
+                rows.Add(new FilterRow
+                {
+                    LeftBracket = Text(json.Get("Left")).Trim(),
+                    FieldName = fieldName.Trim(),
+                    CompareType = compare,
+                    Value = Text(json.Get("Value")),
+                    RightBracket = Text(json.Get("Right")).Trim(),
+                    Logic = logic
+                });
+            }
+            return rows;
+        }
+
+        /// <summary>A cell's text; a list of values is joined by commas.</summary>
+        private static string Text(object value)
+        {
+            if (value == null)
+            {
+                return string.Empty;
+            }
+            if (value is string s)
+            {
+                return s;
+            }
+            if (value is IEnumerable list && !(value is JSONObject))
+            {
+                return string.Join(",", list.Cast<object>().Select(Text));
+            }
+            return System.Convert.ToString(value, CultureInfo.InvariantCulture);
+        }
+    }
+}
+
+namespace Kingdee.BOS.Core.Metadata.FormElement
+{
+    public partial class Form
+    {
+        /// <summary>The services of the form's models; this host's forms offer the form itself.</summary>
+        public FormServiceProvider GetFormServiceProvider(bool isMobile = false)
+        {
+            var provider = new FormServiceProvider();
+            provider.Add(typeof(Form), this);
+            return provider;
+        }
+    }
+}
+
+namespace Kingdee.BOS.Model.CommonFilter
+{
+    /// <summary>The filter model of a form's filter grid: the form, its context, and its FilterObject.</summary>
+    public class CommonFilterModel
+    {
+        public FilterObject FilterObject { get; } = new FilterObject();
+
+        public Context Context { get; private set; }
+
+        public BusinessInfo BusinessInfo { get; private set; }
+
+        /// <summary>The bill that is filtered.</summary>
+        public BusinessInfo BillBusinessInfo { get; protected set; }
+
+        internal FormServiceProvider FormServiceProvider { get; private set; }
+
+        public void SetContext(Context ctx, BusinessInfo businessInfo, FormServiceProvider provider)
+        {
+            Context = ctx;
+            BusinessInfo = businessInfo;
+            FormServiceProvider = provider;
+            if (BillBusinessInfo == null)
+            {
+                BillBusinessInfo = businessInfo;
+            }
+        }
+    }
+}
+
+namespace Kingdee.BOS.Model.ListFilter
+{
+    using Kingdee.BOS.Model.CommonFilter;
+
+    /// <summary>The filter model of a bill's list.</summary>
+    public class ListFilterModel : CommonFilterModel
+    {
+        /// <summary>
+        /// Makes the filter fields of the bill: one per field of every entity (not proxy or image fields, nor those
+        /// without a field name), entry fields with their entity's caption; a base-data field with its name and number
+        /// properties as fields "FKey.Property" besides. fieldKeys limits them to those fields.
+        /// </summary>
+        public void InitFieldList(FormMetadata metadata, List<string> fieldKeys = null)
+        {
+            BillBusinessInfo = metadata.BusinessInfo;
+            foreach (Entity entity in metadata.BusinessInfo.Entrys)
+            {
+                foreach (Field field in entity.Fields)
+                {
+                    if (field is ProxyField || field is ImageField || string.IsNullOrEmpty(field.FieldName))
+                    {
+                        continue;
+                    }
+                    if (fieldKeys != null && !fieldKeys.Contains(field.Key, StringComparer.OrdinalIgnoreCase))
+                    {
+                        continue;
+                    }
+                    FilterField filterField = CreateFilterField(field);
+                    FilterObject.AddField(filterField);
+                    if (field is BaseDataField baseDataField)
+                    {
+                        AddLookUpProperty(filterField, baseDataField, baseDataField.SrcDisplayFieldName);
+                        AddLookUpProperty(filterField, baseDataField, baseDataField.SrcFindFieldName);
+                    }
+                }
+            }
+        }
+
+        private static FilterField CreateFilterField(Field field)
+        {
+            FilterField filterField;
+            if (field is BaseDataField baseDataField)
+            {
+                filterField = new FilterLookUpField { LookUpField = baseDataField, SrcFieldName = baseDataField.SrcDisplayFieldName };
+            }
+            else
+            {
+                filterField = new FilterField();
+            }
+            filterField.Key = field.Key;
+            filterField.FieldName = field.Key;
+            filterField.Caption = field.Name;
+            filterField.EntityKey = field.Entity?.Key;
+            filterField.EntityCaption = field.Entity?.Name;
+            filterField.IsHeadField = field.Entity is HeadEntity;
+            filterField.ElementTypeID = field.GetType().Name;
+            filterField.DefaultCompareID = "67";
+            filterField.Editor = new JSONObject();
+            switch (field)
+            {
+                case DateTimeField _:
+                    filterField.FieldType = SqlStorageType.SqlDatetime;
+                    filterField.CompareGroupID = "2";
+                    filterField.Editor.Put("xtype", "datefield");
+                    break;
+                case DecimalField _:
+                    filterField.FieldType = SqlStorageType.SqlDecimal;
+                    filterField.CompareGroupID = "1";
+                    filterField.Editor.Put("xtype", "numberfield");
+                    break;
+                case BaseDataField b:
+                    filterField.FieldType = SqlStorageType.SqlVarchar;
+                    filterField.CompareGroupID = "3";
+                    filterField.Editor.Put("xtype", "basedatafield");
+                    filterField.Editor.Put("lookUpFormId", b.LookUpObject?.FormId);
+                    break;
+                case CheckBoxField _:
+                    filterField.FieldType = SqlStorageType.SqlChar;
+                    filterField.CompareGroupID = "4";
+                    filterField.Editor.Put("xtype", "checkbox");
+                    break;
+                case ComboField _:
+                    filterField.FieldType = SqlStorageType.SqlVarchar;
+                    filterField.CompareGroupID = "4";
+                    filterField.Editor.Put("xtype", "combobox");
+                    break;
+                default:
+                    filterField.FieldType = SqlStorageType.SqlNvarchar;
+                    filterField.CompareGroupID = "0";
+                    filterField.Editor.Put("xtype", "textfield");
+                    break;
+            }
+            return filterField;
+        }
+
+        /// <summary>A property of the base data's look-up form as a text field "FKey.Property", captioned "field.property".</summary>
+        private void AddLookUpProperty(FilterField owner, BaseDataField field, string property)
+        {
+            if (string.IsNullOrWhiteSpace(property))
+            {
+                return;
+            }
+            string propertyName = property;
+            FormMetadata lookUp = string.IsNullOrWhiteSpace(field.LookUpObject?.FormId) ? null : MetaDataServiceHelper.Load(Context, field.LookUpObject.FormId);
+            Field lookUpField = lookUp?.BusinessInfo.GetField(property);
+            if (lookUpField != null)
+            {
+                propertyName = lookUpField.Name.ToString();
+            }
+            var editor = new JSONObject();
+            editor.Put("xtype", "textfield");
+            FilterObject.AddField(new FilterField
+            {
+                Key = field.Key + "." + property,
+                FieldName = field.Key + "." + property,
+                Caption = new LocaleValue(field.Name + "." + propertyName),
+                EntityKey = owner.EntityKey,
+                EntityCaption = owner.EntityCaption,
+                Editor = editor,
+                CompareGroupID = "0",
+                DefaultCompareID = "67",
+                FieldType = SqlStorageType.SqlNvarchar,
+                ElementTypeID = typeof(TextField).Name,
+                IsHeadField = owner.IsHeadField
+            });
+        }
+    }
+}
+
+namespace Kingdee.BOS.ServiceHelper
+{
+    public static class CommonFilterServiceHelper
+    {
+        /// <summary>The compare types and logics of the filter grid in the user's language; every form has the same.</summary>
+        public static FilterMetaData GetFilterMetaData(Context ctx, string formId)
+        {
+            return new FilterMetaData(ctx?.UserLocale?.LCID ?? 2052);
+        }
+    }
+}
