@@ -270,24 +270,28 @@ namespace Kingdee.BOS.Web
         }
 
         /// <summary>Raises an event on every form plug-in; an exception reaches the user as an error message, as in the host's client.</summary>
-        public void Raise(Action<AbstractDynamicFormPlugIn> action)
+        public bool Raise(Action<AbstractDynamicFormPlugIn> action)
         {
+            bool done = true;
             foreach (var plugIn in FormPlugIns.ToList())
             {
-                Raise(() => action(plugIn));
+                done &= Raise(() => action(plugIn));
             }
+            return done;
         }
 
-        private void Raise(Action action)
+        private bool Raise(Action action)
         {
             try
             {
                 action();
+                return true;
             }
-            catch (Exception ex) when (!(ex is KDFatalException))
+            catch (Exception ex)
             {
                 Exception inner = ex is System.Reflection.TargetInvocationException && ex.InnerException != null ? ex.InnerException : ex;
                 ShowErrMessage(inner.Message, "", MessageBoxType.Error);
+                return false;
             }
         }
 
@@ -399,11 +403,6 @@ namespace Kingdee.BOS.Web
         }
     }
 
-    /// <summary>An error the runtime must not turn into a message.</summary>
-    internal class KDFatalException : Exception
-    {
-    }
-
     public class BillView : DynamicFormView
     {
         internal BillView(FormShowParameter param, FormMetadata metadata, DynamicFormView parent, Action<FormResult> callback)
@@ -427,8 +426,7 @@ namespace Kingdee.BOS.Web
         public void Save()
         {
             var args = new BeforeSaveEventArgs();
-            Raise(p => (p as AbstractBillPlugIn)?.BeforeSave(args));
-            if (args.Cancel)
+            if (!Raise(p => (p as AbstractBillPlugIn)?.BeforeSave(args)) || args.Cancel)
             {
                 return;
             }
