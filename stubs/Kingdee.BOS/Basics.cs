@@ -9,7 +9,6 @@ namespace Kingdee.BOS
     public class Context
     {
         public long UserId { get; set; } = 100008;
-        public string UserName { get; set; } = "demo";
         public CultureInfo UserLocale { get; set; } = new CultureInfo(2052);
         public string DBId { get; set; } = "demo";
         public bool StandardEdition { get; set; }

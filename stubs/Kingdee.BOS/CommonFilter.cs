@@ -56,8 +56,7 @@ namespace Kingdee.BOS.Core.CommonFilter
         Binary,
         Like,
         List,
-        Null,
-        Today
+        Null
     }
 
     /// <summary>A compare type of the filter grid: its Id, the Name shown, the SQL Operate.</summary>
@@ -142,8 +141,7 @@ namespace Kingdee.BOS.Core.CommonFilter
                 new CompareType("338", "IN", "in", CompareKind.List),
                 new CompareType("339", "NOT IN", "not in", CompareKind.List),
                 new CompareType("32", "为空", "is null", CompareKind.Null),
-                new CompareType("33", "不为空", "is not null", CompareKind.Null),
-                new CompareType("90", "今天", "today", CompareKind.Today)
+                new CompareType("33", "不为空", "is not null", CompareKind.Null)
             };
             Logics = new List<FilterLogic>
             {
@@ -356,12 +354,11 @@ namespace Kingdee.BOS.Core.CommonFilter
 
         /// <summary>
         /// The rows as the host's SQL: FBillNo = N'SO1', FName Like N'%a%', FId in (N'1',N'2'), FDate &gt;= {ts'2026-01-01'},
-        /// joined by their logic, with their brackets. currentTime is "now" for the compare types that need it.
+        /// joined by their logic, with their brackets.
         /// </summary>
         public string GetFilterSQLString(Context ctx, DateTime? currentTime)
         {
             var sql = new StringBuilder();
-            int depth = 0;
             FilterLogic logic = null;
             for (int i = 0; i < FilterRows.Count; i++)
             {
@@ -372,31 +369,12 @@ namespace Kingdee.BOS.Core.CommonFilter
                 {
                     throw new KDBusinessException("FilterFieldNotExist", string.Format("过滤条件第{0}行的字段“{1}”不存在", rowNumber, row.FieldName));
                 }
-                if (row.CompareType == null)
-                {
-                    throw new KDBusinessException("FilterCompareNotExist", string.Format("过滤条件第{0}行没有比较符", rowNumber));
-                }
-                string left = row.LeftBracket ?? string.Empty;
-                string right = row.RightBracket ?? string.Empty;
-                if (left.Any(c => c != '(') || right.Any(c => c != ')'))
-                {
-                    throw new KDBusinessException("FilterBracket", string.Format("过滤条件第{0}行的括号“{1}”“{2}”不正确", rowNumber, left, right));
-                }
-                depth += left.Length - right.Length;
-                if (depth < 0)
-                {
-                    throw new KDBusinessException("FilterBracket", string.Format("过滤条件第{0}行的右括号没有对应的左括号", rowNumber));
-                }
                 if (i > 0)
                 {
                     sql.Append(' ').Append(logic.Operate).Append(' ');
                 }
-                sql.Append(left).Append(WriteCondition(field, row, currentTime ?? DateTime.Now, rowNumber)).Append(right);
+                sql.Append(row.LeftBracket).Append(WriteCondition(field, row, rowNumber)).Append(row.RightBracket);
                 logic = row.Logic ?? MetaData.Logics[0];
-            }
-            if (depth != 0)
-            {
-                throw new KDBusinessException("FilterBracket", "过滤条件的左括号与右括号不匹配");
             }
             return sql.ToString();
         }
@@ -411,7 +389,7 @@ namespace Kingdee.BOS.Core.CommonFilter
                 ?? AllFilterFieldList.FirstOrDefault(f => string.Equals(f.Key, fieldName, StringComparison.OrdinalIgnoreCase));
         }
 
-        private static string WriteCondition(FilterField field, FilterRow row, DateTime now, int rowNumber)
+        private static string WriteCondition(FilterField field, FilterRow row, int rowNumber)
         {
             string name = field.FieldName;
             string value = row.Value ?? string.Empty;
@@ -431,8 +409,6 @@ namespace Kingdee.BOS.Core.CommonFilter
                     return string.Format("{0} {1} ({2})", name, compare.Operate, string.Join(",", items.Select(s => WriteValue(field, s, rowNumber))));
                 case CompareKind.Null:
                     return string.Format("{0} {1}", name, compare.Operate.ToUpperInvariant());
-                case CompareKind.Today:
-                    return string.Format("({0} >= {1} AND {0} < {2})", name, WriteDate(now.Date), WriteDate(now.Date.AddDays(1)));
                 default:
                     return string.Format("{0} {1} {2}", name, compare.Operate, WriteValue(field, value, rowNumber));
             }
@@ -476,24 +452,10 @@ namespace Kingdee.BOS.Core.CommonFilter
             {
                 return rows;
             }
-            JSONArray items;
-            try
-            {
-                items = JSONArray.Parse(setting);
-            }
-            catch (Exception ex) when (ex is Newtonsoft.Json.JsonException || ex is InvalidCastException)
-            {
-                throw new KDBusinessException("FilterSetting", "过滤条件不是过滤表格的行：" + ex.Message);
-            }
             int rowNumber = 0;
-            foreach (object item in items)
+            foreach (JSONObject json in JSONArray.Parse(setting))
             {
                 rowNumber++;
-                var json = item as JSONObject;
-                if (json == null)
-                {
-                    throw new KDBusinessException("FilterSetting", string.Format("过滤条件第{0}行不是过滤表格的行", rowNumber));
-                }
                 string fieldName = Text(json.Get("FieldName"));
                 if (string.IsNullOrWhiteSpace(fieldName))
                 {
@@ -505,12 +467,6 @@ namespace Kingdee.BOS.Core.CommonFilter
                 {
                     throw new KDBusinessException("FilterCompareNotExist", string.Format("过滤条件第{0}行的比较符“{1}”不存在", rowNumber, compareText));
                 }
-                string logicText = Text(json.Get("Logic"));
-                FilterLogic logic = MetaData.FindLogic(logicText);
-                if (logic == null)
-                {
-                    throw new KDBusinessException("FilterLogicNotExist", string.Format("过滤条件第{0}行的逻辑“{1}”不存在", rowNumber, logicText));
-                }
                 rows.Add(new FilterRow
                 {
                     LeftBracket = Text(json.Get("Left")).Trim(),
@@ -518,7 +474,7 @@ namespace Kingdee.BOS.Core.CommonFilter
                     CompareType = compare,
                     Value = Text(json.Get("Value")),
                     RightBracket = Text(json.Get("Right")).Trim(),
-                    Logic = logic
+                    Logic = MetaData.FindLogic(Text(json.Get("Logic")))
                 });
             }
             return rows;
@@ -548,12 +504,10 @@ namespace Kingdee.BOS.Core.Metadata.FormElement
 {
     public partial class Form
     {
-        /// <summary>The services of the form's models; this host's forms offer the form itself.</summary>
+        /// <summary>The services of the form's models; this host's forms need none.</summary>
         public FormServiceProvider GetFormServiceProvider(bool isMobile = false)
         {
-            var provider = new FormServiceProvider();
-            provider.Add(typeof(Form), this);
-            return provider;
+            return new FormServiceProvider();
         }
     }
 }
@@ -644,41 +598,9 @@ namespace Kingdee.BOS.Model.ListFilter
             filterField.IsHeadField = field.Entity is HeadEntity;
             filterField.ElementTypeID = field.GetType().Name;
             filterField.DefaultCompareID = "67";
-            filterField.Editor = new JSONObject();
-            switch (field)
-            {
-                case DateTimeField _:
-                    filterField.FieldType = SqlStorageType.SqlDatetime;
-                    filterField.CompareGroupID = "2";
-                    filterField.Editor.Put("xtype", "datefield");
-                    break;
-                case DecimalField _:
-                    filterField.FieldType = SqlStorageType.SqlDecimal;
-                    filterField.CompareGroupID = "1";
-                    filterField.Editor.Put("xtype", "numberfield");
-                    break;
-                case BaseDataField b:
-                    filterField.FieldType = SqlStorageType.SqlVarchar;
-                    filterField.CompareGroupID = "3";
-                    filterField.Editor.Put("xtype", "basedatafield");
-                    filterField.Editor.Put("lookUpFormId", b.LookUpObject?.FormId);
-                    break;
-                case CheckBoxField _:
-                    filterField.FieldType = SqlStorageType.SqlChar;
-                    filterField.CompareGroupID = "4";
-                    filterField.Editor.Put("xtype", "checkbox");
-                    break;
-                case ComboField _:
-                    filterField.FieldType = SqlStorageType.SqlVarchar;
-                    filterField.CompareGroupID = "4";
-                    filterField.Editor.Put("xtype", "combobox");
-                    break;
-                default:
-                    filterField.FieldType = SqlStorageType.SqlNvarchar;
-                    filterField.CompareGroupID = "0";
-                    filterField.Editor.Put("xtype", "textfield");
-                    break;
-            }
+            filterField.Editor = field.FilterEditor();
+            filterField.FieldType = field.StorageType;
+            filterField.CompareGroupID = field.ConditionType;
             return filterField;
         }
 

@@ -50,8 +50,6 @@ namespace Kingdee.BOS.Core.DynamicForm
 
         public string PageId { get; set; }
 
-        public string ParentPageId { get; set; }
-
         public string Caption { get; set; }
 
         public Context Context { get; set; }
@@ -205,8 +203,6 @@ namespace Kingdee.BOS.Core.DynamicForm
         private readonly Dictionary<Type, object> _services = new Dictionary<Type, object>();
 
         public void Add(Type type, object service) => _services[type] = service;
-
-        public object GetService(Type type) => _services.TryGetValue(type, out object s) ? s : null;
     }
 
     public class OperateResult
@@ -279,19 +275,11 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn.Args
         }
 
         public string BarItemKey { get; }
-
-        public bool Cancel { get; set; }
     }
 
     public class DataChangedEventArgs : EventArgs
     {
         public Field Field { get; set; }
-
-        public object NewValue { get; set; }
-
-        public object OldValue { get; set; }
-
-        public int Row { get; set; }
     }
 
     public class BeforeUpdateValueEventArgs : EventArgs
@@ -299,8 +287,6 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn.Args
         public string Key { get; set; }
 
         public object Value { get; set; }
-
-        public int Row { get; set; }
 
         public bool Cancel { get; set; }
     }
@@ -320,8 +306,6 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn.Args
 
     public class BeforeSetItemValueByNumberArgs : EventArgs
     {
-        public string FieldKey { get; set; }
-
         public bool IsShowApproved { get; set; } = true;
     }
 

@@ -114,7 +114,7 @@ namespace Kingdee.BOS.Model
             target[property] = newValue;
             if (_initi == 0 && field != null && !Equals(oldValue, newValue))
             {
-                _dataChanged?.Invoke(new DataChangedEventArgs { Field = field, NewValue = newValue, OldValue = oldValue, Row = row });
+                _dataChanged?.Invoke(new DataChangedEventArgs { Field = field });
             }
         }
 

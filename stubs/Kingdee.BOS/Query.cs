@@ -80,21 +80,12 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
                 }
             }
         }
-    }
-
-    /// <summary>The appearance of a field: the field itself with its control's metadata.</summary>
-    public class FieldAppearance : Appearance
-    {
-        public Field Field { get; set; }
-
-        /// <summary>Offered for filtering unless the field's metadata says "filter": false.</summary>
-        public bool IsFilterVisible() => Field.FilterVisible;
 
         /// <summary>The value editor of the filter grid for the field: {xtype[, lookUpFormId]}.</summary>
-        public JSONObject CreateFilterEditorControl()
+        internal JSONObject FilterEditor()
         {
             var editor = new JSONObject();
-            switch (Field)
+            switch (this)
             {
                 case DateTimeField _:
                     editor.Put("xtype", "datefield");
@@ -118,6 +109,18 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
             }
             return editor;
         }
+    }
+
+    /// <summary>The appearance of a field: the field itself with its control's metadata.</summary>
+    public class FieldAppearance : Appearance
+    {
+        public Field Field { get; set; }
+
+        /// <summary>Offered for filtering unless the field's metadata says "filter": false.</summary>
+        public bool IsFilterVisible() => Field.FilterVisible;
+
+        /// <summary>The value editor of the filter grid for the field.</summary>
+        public JSONObject CreateFilterEditorControl() => Field.FilterEditor();
     }
 
     /// <summary>The appearance of a proxy field.</summary>
@@ -235,22 +238,8 @@ namespace Kingdee.BOS.Core.Metadata.ControlElement
 {
     public partial class LayoutInfo
     {
-        private BusinessInfo _businessInfo;
-        private readonly Dictionary<string, FieldAppearance> _fieldAppearances = new Dictionary<string, FieldAppearance>(StringComparer.OrdinalIgnoreCase);
-        private readonly Dictionary<string, EntityAppearance> _entityAppearances = new Dictionary<string, EntityAppearance>(StringComparer.OrdinalIgnoreCase);
-
         /// <summary>The form's business info, read from the metadata of the form this layout belongs to.</summary>
-        private BusinessInfo BusinessInfo
-        {
-            get
-            {
-                if (_businessInfo == null)
-                {
-                    _businessInfo = Kingdee.BOS.Web.MetadataStore.GetFormMetadata(FormAppearance?.Key)?.BusinessInfo;
-                }
-                return _businessInfo;
-            }
-        }
+        private BusinessInfo BusinessInfo => Kingdee.BOS.Web.MetadataStore.GetFormMetadata(FormAppearance?.Key)?.BusinessInfo;
 
         /// <summary>
         /// The appearance of that field, typed by the field: ProxyFieldAppearance, BaseDataFieldAppearance (an ILookUpField)
@@ -258,61 +247,26 @@ namespace Kingdee.BOS.Core.Metadata.ControlElement
         /// </summary>
         public FieldAppearance GetFieldAppearance(string key)
         {
-            if (key == null)
-            {
-                return null;
-            }
-            if (_fieldAppearances.TryGetValue(key, out FieldAppearance known))
-            {
-                return known;
-            }
             Appearance appearance = Appearances.FirstOrDefault(a => a.ControlType == "field" && string.Equals(a.Key, key, StringComparison.OrdinalIgnoreCase));
-            Field field = BusinessInfo?.GetField(key);
-            if (appearance == null || field == null)
+            Field field = appearance == null ? null : BusinessInfo?.GetField(key);
+            if (field == null)
             {
                 return null;
             }
-            FieldAppearance typed;
-            if (field is ProxyField)
-            {
-                typed = new ProxyFieldAppearance();
-            }
-            else if (field is BaseDataField)
-            {
-                typed = new BaseDataFieldAppearance();
-            }
-            else
-            {
-                typed = new FieldAppearance();
-            }
+            FieldAppearance typed = field is ProxyField ? new ProxyFieldAppearance() : field is BaseDataField ? new BaseDataFieldAppearance() : new FieldAppearance();
             typed.Key = appearance.Key;
             typed.ControlType = appearance.ControlType;
             typed.Name = appearance.Name;
             typed.Source = appearance.Source;
             typed.Field = field;
-            _fieldAppearances[key] = typed;
             return typed;
         }
 
         /// <summary>The appearance of that entity (its caption is the entity's name); null when the form has none.</summary>
         public EntityAppearance GetEntityAppearance(string key)
         {
-            if (key == null)
-            {
-                return null;
-            }
-            if (_entityAppearances.TryGetValue(key, out EntityAppearance known))
-            {
-                return known;
-            }
             Entity entity = BusinessInfo?.GetEntity(key);
-            if (entity == null)
-            {
-                return null;
-            }
-            var typed = new EntityAppearance { Key = entity.Key, ControlType = "entity", Name = entity.Name, Caption = entity.Name, Source = entity.Source };
-            _entityAppearances[key] = typed;
-            return typed;
+            return entity == null ? null : new EntityAppearance { Key = entity.Key, ControlType = "entity", Name = entity.Name, Caption = entity.Name, Source = entity.Source };
         }
     }
 }

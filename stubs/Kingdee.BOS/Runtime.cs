@@ -356,7 +356,7 @@ namespace Kingdee.BOS.Web
         /// <summary>The client sends a control's new value: BeforeUpdateValue, then the field takes it.</summary>
         public void UpdateValue(string key, object value, int row = -1)
         {
-            var args = new BeforeUpdateValueEventArgs { Key = key, Value = value, Row = row };
+            var args = new BeforeUpdateValueEventArgs { Key = key, Value = value };
             Raise(p => p.BeforeUpdateValue(args));
             if (!args.Cancel && Model.BusinessInfo?.GetField(key) != null)
             {
@@ -392,14 +392,6 @@ namespace Kingdee.BOS.Web
                     SetValue(fieldKey, rows[0].PrimaryKeyValue, row);
                 }
             });
-        }
-
-        /// <summary>Looking a base-data field up by number: BeforeSetItemValueByNumber, then the field takes the stored object of that number or id.</summary>
-        public void SetItemValueByNumber(string fieldKey, string number, int row = -1)
-        {
-            var args = new BeforeSetItemValueByNumberArgs { FieldKey = fieldKey };
-            Raise(p => p.BeforeSetItemValueByNumber(args));
-            SetValue(fieldKey, number, row);
         }
     }
 

@@ -45,12 +45,6 @@ namespace Kingdee.BOS.Scripting
         {
             return _getField != null ? _getField(key, out value) : TryGetValue(key, out value);
         }
-
-        /// <summary>Sets the value through the bound handler, else TrySetValue.</summary>
-        internal bool SetFieldValue(string key, object value)
-        {
-            return _setField != null ? _setField(key, value) : TrySetValue(key, value);
-        }
     }
 
     public static class CalcExprParser

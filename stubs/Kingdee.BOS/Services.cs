@@ -24,8 +24,6 @@ namespace Kingdee.BOS.Web
     {
         private static readonly Dictionary<string, JSONObject> Forms = new Dictionary<string, JSONObject>(StringComparer.OrdinalIgnoreCase);
 
-        public static IEnumerable<string> FormIds => Forms.Keys;
-
         /// <summary>Loads a metadata or data file: {"forms": {id: form}, "rows": {formId: [row]}, "sql": [statement]}.</summary>
         public static void LoadFile(string path)
         {
