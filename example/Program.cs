@@ -173,15 +173,22 @@ internal static class Program
 
     private static object Value(string text) => text == "null" ? null : text;
 
-    /// <summary>Splits a command line at spaces; "double quotes" keep spaces in one argument.</summary>
+    /// <summary>Splits a command line at spaces; "double quotes" keep spaces in one argument, \" is a quote itself.</summary>
     private static string[] Split(string line)
     {
         var parts = new List<string>();
         var current = new System.Text.StringBuilder();
         bool quoted = false;
-        foreach (char ch in line.Trim())
+        string text = line.Trim();
+        for (int i = 0; i < text.Length; i++)
         {
-            if (ch == '"')
+            char ch = text[i];
+            if (ch == '\\' && i + 1 < text.Length && text[i + 1] == '"')
+            {
+                current.Append('"');
+                i++;
+            }
+            else if (ch == '"')
             {
                 quoted = !quoted;
             }
@@ -209,7 +216,7 @@ internal static class Program
     {
         Console.WriteLine($"  page {view.PageId} {view.OpenParameter.FormId}" + (view.ParentView == null ? "" : " opener=" + view.ParentView.PageId)
             + (view.Title == null ? "" : " title=" + view.Title) + (view.DialogResult == MessageBoxResult.None ? "" : " result=" + view.DialogResult));
-        if (view.BusinessInfo != null)
+        if (view.BusinessInfo != null && !(view is ListView))
         {
             foreach (Entity entity in view.BusinessInfo.Entrys)
             {

@@ -47,7 +47,7 @@ namespace Kingdee.BOS.Model
             DataObject = new DynamicObject(info.GetDynamicObjectType());
         }
 
-        /// <summary>New data: empty entries and the fields' default values.</summary>
+        /// <summary>New data: empty entries and the fields' default values (a check box is unchecked).</summary>
         public void CreateNewData()
         {
             DataObject = new DynamicObject(BusinessInfo?.GetDynamicObjectType());
@@ -63,9 +63,9 @@ namespace Kingdee.BOS.Model
                     DataObject[entity.EntryName] = new DynamicObjectCollection();
                     continue;
                 }
-                foreach (Field field in entity.Fields.Where(f => f.Source.ContainsKey("default")))
+                foreach (Field field in entity.Fields.Where(f => f.Source.ContainsKey("default") || f is CheckBoxField))
                 {
-                    SetValue(field.Key, field.Source["default"]);
+                    SetValue(field.Key, field.Source.Get("default"));
                 }
             }
             EndIniti();

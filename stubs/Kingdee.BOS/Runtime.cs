@@ -321,7 +321,11 @@ namespace Kingdee.BOS.Web
 
         public void UpdateView(string key) => Actions.Add("UpdateView " + key);
 
-        public void Refresh() => Actions.Add("Refresh");
+        public void Refresh()
+        {
+            Actions.Add("Refresh");
+            FormRuntime.Log.Add($"refresh {OpenParameter.FormId} page={PageId}");
+        }
 
         /// <summary>Raises BeforeClosed, closes the page and calls its opener's callback with the return data.</summary>
         public void Close()
@@ -338,7 +342,8 @@ namespace Kingdee.BOS.Web
             }
             IsClosed = true;
             FormRuntime.Pages.Remove(PageId);
-            FormRuntime.Log.Add($"close {OpenParameter.FormId} page={PageId}" + (ReturnData == null ? "" : " return=" + Kingdee.BOS.JSON.KDObjectConverter.SerializeObject(ReturnData)));
+            FormRuntime.Log.Add($"close {OpenParameter.FormId} page={PageId}" + (DialogResult == MessageBoxResult.None ? "" : " result=" + DialogResult)
+                + (ReturnData == null ? "" : " return=" + Kingdee.BOS.JSON.KDObjectConverter.SerializeObject(ReturnData)));
             _callback?.Invoke(new FormResult(ReturnData));
         }
 
