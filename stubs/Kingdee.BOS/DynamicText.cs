@@ -64,8 +64,6 @@ namespace Kingdee.BOS.Core.Util
             result.Append(_text, i, _text.Length - i);
             return result.ToString();
         }
-
-        public override string ToString() => _text;
     }
 }
 
