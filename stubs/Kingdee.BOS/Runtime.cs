@@ -419,7 +419,7 @@ namespace Kingdee.BOS.Web
             Model.Load(stored);
         }
 
-        /// <summary>The Save operation: BeforeSave, save the data object, AfterDoOperation with a successful result.</summary>
+        /// <summary>The Save operation: BeforeSave, the save service (its errors shown), AfterDoOperation with its result.</summary>
         public void Save()
         {
             var args = new BeforeSaveEventArgs();
@@ -427,24 +427,31 @@ namespace Kingdee.BOS.Web
             {
                 return;
             }
-            DataStore.Save(OpenParameter.FormId, Model.DataObject);
-            FormRuntime.Log.Add($"saved {OpenParameter.FormId} id={Model.GetPKValue()}");
-            DoneOperation(FormOperation.Operation_Save, "Save");
+            IOperationResult result = Kingdee.BOS.Contracts.ServiceFactory.GetSaveService(Context).Save(Context, BusinessInfo, new[] { Model.DataObject });
+            foreach (var error in result.ValidationErrors)
+            {
+                ShowErrMessage(error.Message);
+            }
+            if (result.IsSuccess)
+            {
+                FormRuntime.Log.Add($"saved {OpenParameter.FormId} id={Model.GetPKValue()}");
+            }
+            DoneOperation(FormOperation.Operation_Save, "Save", result);
         }
 
         /// <summary>The Close operation: AfterDoOperation for Close, then the page closes.</summary>
         public void CloseOperation()
         {
-            DoneOperation(FormOperation.Operation_Close, "Close");
+            DoneOperation(FormOperation.Operation_Close, "Close", new OperationResult());
             Close();
         }
 
-        private void DoneOperation(long operationId, string operation)
+        private void DoneOperation(long operationId, string operation, IOperationResult result)
         {
             var args = new AfterDoOperationEventArgs
             {
                 Operation = new FormOperationInfo { OperationId = operationId, Operation = operation },
-                OperationResult = new OperationResult { IsSuccess = true }
+                OperationResult = result
             };
             Raise(p => p.AfterDoOperation(args));
         }

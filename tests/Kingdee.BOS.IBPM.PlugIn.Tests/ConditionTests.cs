@@ -63,7 +63,7 @@ namespace Kingdee.BOS.IBPM.PlugIn.Tests
             bill.SetValue("FName", "大单");
             bill.SetValue("FTagetForm", "SAL_SaleOrder");
             Assert.NotNull(bill.GetControl<TreeView>("FSourceTree").RootNode);
-            bill.UpdateValue("FFilterGrid", "[" + Row("FBillNo", "338", "SO1,SO2") + "," + Row("FNote", "18", "急") + "," + Row("FDate", "36", "2026-01-01") + "]");
+            bill.UpdateValue("FFilterGrid", "[" + Row("FBillNo", "338", "SO1,SO2") + "," + Row("FNote", "17", "急") + "," + Row("FNote", "18", "缓") + "," + Row("FDate", "36", "2026-01-01") + "]");
             ((IDynamicFormViewService)bill).CustomEvents(bill.PageId, "ExpressionChanged", "FQty > 10");
 
             bill.CreateNewEntryRow("FEntityCustCondition");
@@ -79,7 +79,8 @@ namespace Kingdee.BOS.IBPM.PlugIn.Tests
 
             var saved = DataStore.Table("IBPM_Condition").Last();
             var rule = KDObjectConverter.DeserializeObject<RuleExpression>((string)saved["Condition"]);
-            Assert.Equal("FBillNo in ('SO1','SO2') AND (FNote == null Or FNote.find('急') < 0) AND FDate >= datetime('2026-01-01') AND ( FQty > 10 )", rule.CompiledExpression);
+            Assert.Equal("FBillNo in ('SO1','SO2') AND (FNote <> null And FNote.find('急') >= 0) AND (FNote == null Or FNote.find('缓') < 0)"
+                + " AND FDate >= datetime('2026-01-01') AND ( FQty > 10 )", rule.CompiledExpression);
             Assert.Equal("FQty > 10", rule.ConditionExpression);
             var custom = rule.CustomizeConditionRows.Single();
             Assert.Equal("Kingdee.K3.SCM.Credit.CreditConditionParser,Kingdee.K3.SCM.Credit", custom.ConditionClass);

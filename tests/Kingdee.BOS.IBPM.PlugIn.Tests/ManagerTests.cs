@@ -64,5 +64,15 @@ namespace Kingdee.BOS.IBPM.PlugIn.Tests
             Assert.Equal(0L, entries[1]["FCONDITIONID"]);
             Assert.Equal(0L, entries[1]["FCOMPLETECONDITION"]);
         }
+
+        [Fact]
+        public void FixActionConditionThrowsTheMessagesOfAFailedSave()
+        {
+            DBServiceHelper.Execute(null, "INSERT OR REPLACE INTO T_IBPM_ACTION (FID, FFORMID, FSTARTCONDITIONID) VALUES ('A404', 'NO_SUCH_FORM', 0)");
+            var page = OpenList("IBPM_Action");
+            var error = Assert.Throws<KDException>(() => ActionHelper.FixActionCondition(page.FormPlugIns.First(), "A404"));
+            Assert.Contains("字段“业务对象”是必录项", error.Message);
+            Assert.Equal(0L, DBServiceHelper.ExecuteDynamicObject(null, "SELECT FSTARTCONDITIONID FROM T_IBPM_ACTION WHERE FID = 'A404'").Single()["FSTARTCONDITIONID"]);
+        }
     }
 }
