@@ -39,9 +39,9 @@ namespace Kingdee.BOS.IBPM.PlugIn.Tests
             page.UpdateValue("FFilterGrid", "[" + Row("FBillNo", "67", "SO1", "1") + "," + Row("FNote", "17", "急") + "]");
             Assert.Equal("FBillNo = N'SO1' OR FNote Like N'%急%'", page.Model.GetValue("FFilterSQL"));
 
-            ((IDynamicFormViewService)page).CustomEvents(page.PageId, "ExpressionChanged", "FQty > 10 and max(FPrice) > CurrentUserId");
-            Assert.Equal("FQty > 10 and max(FPrice) > CurrentUserId", page.Model.GetValue("FExpresssionBak"));
-            Assert.Equal("数量 > 10 and MAX(单价) > 当前用户", page.Model.GetValue("FExpressionDesc"));
+            ((IDynamicFormViewService)page).CustomEvents(page.PageId, "ExpressionChanged", "FQty > 10 and max(FPrice) > CurrentUserId and FCustId.FShortName == 'A'");
+            Assert.Equal("FQty > 10 and max(FPrice) > CurrentUserId and FCustId.FShortName == 'A'", page.Model.GetValue("FExpresssionBak"));
+            Assert.Equal("数量 > 10 and MAX(单价) > 当前用户 and 客户.简称 == 'A'", page.Model.GetValue("FExpressionDesc"));
 
             page.ClickTreeNode("FSourceTree", "MAX");
             Assert.StartsWith("最大值函数(max)", (string)page.GetControl("FLabelRemarks").Value);
