@@ -59,16 +59,14 @@ namespace Kingdee.BOS.Core.CommonFilter
         Null
     }
 
-    /// <summary>A compare type of the filter grid: its Id, the Name shown, the SQL Operate.</summary>
-    public class CompareType
+    /// <summary>An item of the filter grid's lists: its Id, the Name shown, the SQL Operate.</summary>
+    public class FilterLogic
     {
-        internal CompareType(string id, string name, string operate, CompareKind kind, string pattern = null)
+        internal FilterLogic(string id, string name, string operate)
         {
             Id = id;
             Name = name;
             Operate = operate;
-            Kind = kind;
-            Pattern = pattern;
         }
 
         public string Id { get; }
@@ -76,11 +74,6 @@ namespace Kingdee.BOS.Core.CommonFilter
         public string Name { get; }
 
         public string Operate { get; }
-
-        internal CompareKind Kind { get; }
-
-        /// <summary>The like pattern, {0} the value.</summary>
-        internal string Pattern { get; }
 
         internal JSONObject ToJSONObject()
         {
@@ -92,30 +85,20 @@ namespace Kingdee.BOS.Core.CommonFilter
         }
     }
 
-    /// <summary>A logic joining two rows of the filter grid.</summary>
-    internal class FilterLogic
+    /// <summary>A compare type of the filter grid, with what it writes.</summary>
+    public class CompareType : FilterLogic
     {
-        public FilterLogic(string id, string name, string operate)
+        internal CompareType(string id, string name, string operate, CompareKind kind, string pattern = null)
+            : base(id, name, operate)
         {
-            Id = id;
-            Name = name;
-            Operate = operate;
+            Kind = kind;
+            Pattern = pattern;
         }
 
-        public string Id { get; }
+        internal CompareKind Kind { get; }
 
-        public string Name { get; }
-
-        public string Operate { get; }
-
-        public JSONObject ToJSONObject()
-        {
-            var json = new JSONObject();
-            json.Put("Id", Id);
-            json.Put("Name", Name);
-            json.Put("Operate", Operate);
-            return json;
-        }
+        /// <summary>The like pattern, {0} the value.</summary>
+        internal string Pattern { get; }
     }
 
     /// <summary>The compare types and logics of the filter grid, named in the user's language.</summary>
