@@ -43,9 +43,14 @@ namespace Kingdee.BOS.IBPM.PlugIn.Tests
             Assert.Equal(new[] { "自动下推参数如下：", "源单：销售订单[SAL_SaleOrder]", "目标单：销售出库单[SAL_OUTSTOCK]", "转换规则：销售订单至出库（合并）[SO-OUT-ALL]",
                 "保存失败时自动暂存：否", "保存后自动提交：是", "保存后自动审核：否", "分录条件：有", "" }, returned[1].Split(System.Environment.NewLine));
 
-            var again = Open("IBPM_SrvParamAutoConvert", ("BillFormId", "SAL_SaleOrder"), ("ServicePara", returned[0]));
-            Assert.Equal("SO-OUT-ALL", again.Model.GetValue("FConvertRuleKey"));
+            var again = Open("IBPM_SrvParamAutoConvert", ("BillFormId", "SAL_SaleOrder"), ("ServicePara", returned[0].Replace("SO-OUT-ALL", "SO-OUT-CUST")));
+            Assert.Empty(Errors);
+            Assert.Equal("SO-OUT-CUST", again.Model.GetValue("FConvertRuleKey"));
             Assert.NotNull(again.GetControl<FilterGrid>("FFilterGrid").FilterRows);
+            again.ClickBarItem("tbSave");
+            json = JSONObject.Parse(((List<string>)again.ReturnData)[0]);
+            Assert.Equal("SO-OUT-CUST", json["ConvertRuleKey"]);
+            Assert.Equal(expression, json["FilterExpression"]);
         }
 
         [Fact]

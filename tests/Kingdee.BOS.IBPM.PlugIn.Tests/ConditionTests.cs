@@ -65,6 +65,7 @@ namespace Kingdee.BOS.IBPM.PlugIn.Tests
             Assert.NotNull(bill.GetControl<TreeView>("FSourceTree").RootNode);
             bill.UpdateValue("FFilterGrid", "[" + Row("FBillNo", "338", "SO1,SO2") + "," + Row("FNote", "17", "急") + "," + Row("FNote", "18", "缓") + "," + Row("FDate", "36", "2026-01-01") + "]");
             ((IDynamicFormViewService)bill).CustomEvents(bill.PageId, "ExpressionChanged", "FQty > 10");
+            Assert.Equal("数量 > 10", bill.Model.GetValue("FExpressionDesc"));
 
             bill.CreateNewEntryRow("FEntityCustCondition");
             bill.F7("FConditionName", 0);

@@ -224,6 +224,8 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
         /// </summary>
         private void LoadCondition(string formId, string filterExpression, string conditionExpression, List<CustomizeConditionRow> conditionRowList)
         {
+            this._formId = formId;
+            this._expTransContext = null;
             this.Model.SetValue("FFilterExpression", filterExpression);
             this.Model.SetValue("FExpression", conditionExpression);
             this._listFilterModel = FillFilterGridData(formId, filterExpression);

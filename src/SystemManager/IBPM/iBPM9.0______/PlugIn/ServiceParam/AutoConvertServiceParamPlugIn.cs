@@ -53,8 +53,6 @@ namespace Kingdee.BOS.IBPM.PlugIn.ServiceParam
 		/// <param name="e"></param>
 		public override void BeforeBindData(EventArgs e)
         {
-            base.BeforeBindData(e);
-
 			string sourceFormId = ObjectUtils.Object2String(this.View.OpenParameter.GetCustomParameter("BillFormId"));
 			// step1、加载转换规则列表
 			this._billList = ObjectUtils.IsNullOrEmptyOrWhiteSpace(sourceFormId) ?
@@ -62,6 +60,7 @@ namespace Kingdee.BOS.IBPM.PlugIn.ServiceParam
 
 			// step2、构造过滤汇总面板
 			this._helper = new FilterGridHelper(this.View, CommonFilterConst.ControlKey_FilterGrid);
+            base.BeforeBindData(e);
 
 			// 源单字段设默认值
 			this.Model.SetValue("FSourceFormId", sourceFormId);
@@ -118,6 +117,7 @@ namespace Kingdee.BOS.IBPM.PlugIn.ServiceParam
         /// </summary>
         private void InitConvertRuleList()
         {
+            string ruleKey = ObjectUtils.Object2String(this.View.Model.GetValue("FConvertRuleKey"));
             this.View.Model.SetValue("FConvertRuleKey", null);
 
             string sourceFormId = null;
@@ -154,7 +154,7 @@ namespace Kingdee.BOS.IBPM.PlugIn.ServiceParam
 			List<EnumItem> resultList = this.GetEnumList(this._ruleList, out defaultRuleKey);
 
 			cboxConvertRuleKey.SetComboItems(resultList);
-			this.View.Model.SetValue("FConvertRuleKey", defaultRuleKey);
+			this.View.Model.SetValue("FConvertRuleKey", resultList.Skip(1).Any(m => m.Value == ruleKey) ? ruleKey : defaultRuleKey);
 		}
 
         /// <summary>
