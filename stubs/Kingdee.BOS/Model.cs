@@ -71,15 +71,10 @@ namespace Kingdee.BOS.Model
             EndIniti();
         }
 
-        /// <summary>A stored object opened for editing: a copy, so that only Save stores changes.</summary>
+        /// <summary>A stored object opened for editing: a copy, entry rows included, so that only Save stores changes.</summary>
         public void Load(DynamicObject stored)
         {
-            DataObject = new DynamicObject(stored.DynamicObjectType);
-            foreach (string name in stored.PropertyNames.ToList())
-            {
-                object value = stored[name];
-                DataObject[name] = value is DynamicObjectCollection rows ? new DynamicObjectCollection(rows) : value;
-            }
+            DataObject = DataStore.Copy(stored);
             foreach (Entity entity in BusinessInfo.Entrys.Where(e => !(e is HeadEntity) && !(DataObject[e.EntryName] is DynamicObjectCollection)))
             {
                 DataObject[entity.EntryName] = new DynamicObjectCollection();
@@ -110,7 +105,7 @@ namespace Kingdee.BOS.Model
             }
             string property = field?.PropertyName ?? key;
             object oldValue = target[property];
-            object newValue = Convert(field, value);
+            object newValue = Convert(field, value, oldValue);
             target[property] = newValue;
             if (_initi == 0 && field != null && !Equals(oldValue, newValue))
             {
@@ -120,7 +115,7 @@ namespace Kingdee.BOS.Model
 
         public void SetItemValueByID(string key, object id, int row) => SetValue(key, id, row);
 
-        private static object Convert(Field field, object value)
+        private object Convert(Field field, object value, object oldValue)
         {
             switch (field)
             {
@@ -131,7 +126,13 @@ namespace Kingdee.BOS.Model
                     }
                     return DataStore.Find(baseData.LookUpObject?.FormId, value.ToString());
                 case MultiLangTextField _:
-                    return value == null || value is LocaleValue ? value : new LocaleValue(value.ToString());
+                    if (value == null || value is LocaleValue)
+                    {
+                        return value;
+                    }
+                    var text = (LocaleValue)((oldValue as LocaleValue)?.Clone() ?? new LocaleValue());
+                    text[Context.UserLocale.LCID] = value.ToString();
+                    return text;
                 case CheckBoxField _:
                     return ObjectUtils.Object2Bool(value, false);
                 default:

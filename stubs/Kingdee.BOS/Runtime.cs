@@ -369,7 +369,18 @@ namespace Kingdee.BOS.Web
             }
         }
 
-        public void SetValue(string key, object value, int row = -1) => Raise(() => Model.SetValue(key, value, row));
+        /// <summary>The user types a value; a number typed into a base-data field raises BeforeSetItemValueByNumber, then is looked up.</summary>
+        public void SetValue(string key, object value, int row = -1)
+        {
+            if (Model.BusinessInfo?.GetField(key) is Kingdee.BOS.Core.Metadata.FieldElement.BaseDataField field && value is string number && number.Length > 0)
+            {
+                var args = new BeforeSetItemValueByNumberArgs();
+                Raise(p => p.BeforeSetItemValueByNumber(args));
+                DynamicObject found = DataStore.Find(field.LookUpObject?.FormId, number);
+                value = args.IsShowApproved && !DataStore.IsAudited(found) ? null : found;
+            }
+            Raise(() => Model.SetValue(key, value, row));
+        }
 
         public void CreateNewEntryRow(string entryKey) => Raise(() => Model.CreateNewEntryRow(entryKey));
 
@@ -394,7 +405,7 @@ namespace Kingdee.BOS.Web
             {
                 if (r.ReturnData is ListSelectedRowCollection rows && rows.Count > 0)
                 {
-                    SetValue(fieldKey, rows[0].PrimaryKeyValue, row);
+                    Raise(() => Model.SetValue(fieldKey, rows[0].PrimaryKeyValue, row));
                 }
             });
         }
@@ -468,8 +479,9 @@ namespace Kingdee.BOS.Web
 
         public ListSelectedRowCollection SelectedRowsInfo { get; private set; } = new ListSelectedRowCollection();
 
-        /// <summary>The rows: the stored objects of the form (the filter of a shown list is recorded, not run).</summary>
-        public List<DynamicObject> Rows => DataStore.Table(OpenParameter.FormId);
+        /// <summary>The rows: the stored objects of the form, audited ones only where a look-up shows approved rows (the filter of a shown list is recorded, not run).</summary>
+        public List<DynamicObject> Rows => DataStore.Table(OpenParameter.FormId)
+            .Where(r => OpenParameter.GetCustomParameter("IsShowApproved") as string != "True" || DataStore.IsAudited(r)).ToList();
 
         protected override void LoadData()
         {

@@ -199,13 +199,14 @@ namespace Kingdee.BOS.Web
 
         public static long NextId() => ++_sequence;
 
-        /// <summary>Stores the object: one without Id takes the next number of the sequence; one with a stored Id replaces it.</summary>
-        public static void Save(string formId, DynamicObject obj)
+        /// <summary>Stores a copy of the object: one without Id takes the next number of the sequence; one with a stored Id replaces it.</summary>
+        public static void Save(string formId, DynamicObject saved)
         {
-            if (Kingdee.BOS.Util.ObjectUtils.IsNullOrEmptyOrWhiteSpace(obj["Id"]))
+            if (Kingdee.BOS.Util.ObjectUtils.IsNullOrEmptyOrWhiteSpace(saved["Id"]))
             {
-                obj["Id"] = NextId();
+                saved["Id"] = NextId();
             }
+            DynamicObject obj = Copy(saved);
             List<DynamicObject> table = Table(formId);
             int index = table.FindIndex(o => string.Equals(Convert.ToString(o["Id"]), Convert.ToString(obj["Id"]), StringComparison.OrdinalIgnoreCase));
             if (index >= 0)
@@ -217,6 +218,20 @@ namespace Kingdee.BOS.Web
                 table.Add(obj);
             }
         }
+
+        /// <summary>A copy of the object with copies of its entry rows; the base data it refers to is shared.</summary>
+        public static DynamicObject Copy(DynamicObject source)
+        {
+            var copy = new DynamicObject(source.DynamicObjectType);
+            foreach (string name in source.PropertyNames.ToList())
+            {
+                copy[name] = source[name] is DynamicObjectCollection rows ? new DynamicObjectCollection(rows.Select(Copy)) : source[name];
+            }
+            return copy;
+        }
+
+        /// <summary>A row is audited unless it holds an FDocumentStatus other than C.</summary>
+        public static bool IsAudited(DynamicObject row) => row?["FDocumentStatus"] == null || Convert.ToString(row["FDocumentStatus"]) == "C";
 
         /// <summary>A data row of a data file: nested objects become DynamicObjects, arrays of objects collections.</summary>
         public static DynamicObject FromJson(string formId, JSONObject json)

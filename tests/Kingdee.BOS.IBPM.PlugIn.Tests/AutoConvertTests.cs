@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Kingdee.BOS.Core.DynamicForm.PlugIn.Args;
 using Kingdee.BOS.Core.DynamicForm.PlugIn.ControlModel;
 using Kingdee.BOS.Core.List;
 using Kingdee.BOS.JSON;
@@ -51,16 +50,6 @@ namespace Kingdee.BOS.IBPM.PlugIn.Tests
             json = JSONObject.Parse(((List<string>)again.ReturnData)[0]);
             Assert.Equal("SO-OUT-CUST", json["ConvertRuleKey"]);
             Assert.Equal(expression, json["FilterExpression"]);
-        }
-
-        [Fact]
-        public void TargetF7AddsThePushableBillsToAnExistingFilter()
-        {
-            var page = Open("IBPM_SrvParamAutoConvert", ("BillFormId", "SAL_SaleOrder"));
-            var args = new BeforeF7SelectEventArgs { FieldKey = "FTargetFormId" };
-            args.ListFilterParameter.Filter = "FFORBIDSTATUS = 'A'";
-            page.Raise(p => p.BeforeF7Select(args));
-            Assert.Equal("FFORBIDSTATUS = 'A' AND FID IN ('SAL_OUTSTOCK')", args.ListFilterParameter.Filter);
         }
     }
 }

@@ -18,11 +18,12 @@ namespace Kingdee.BOS.IBPM.PlugIn.Tests
         [Fact]
         public void FlowSettingsReturnTheEditedFlow()
         {
-            var flow = new FlowElement { DisplayName = new LocaleValue("订单流程"), Description = new LocaleValue("旧"), Config = new FlowConfig { Cron = "0 0 8 * * ?" } };
+            var flow = new FlowElement { DisplayName = new LocaleValue("Order flow", 1033), Description = new LocaleValue("旧"), Config = new FlowConfig { Cron = "0 0 8 * * ?" } };
             var page = Open("IBPM_D_Flow", ("inputData", Serialize(flow)));
-            Assert.Equal("订单流程", page.Model.GetValue("FDisplayName").ToString());
+            Assert.Equal("Order flow", page.Model.GetValue("FDisplayName").ToString());
             Assert.Equal("0 0 8 * * ?", page.Model.GetValue("FTitle"));
 
+            page.SetValue("FDisplayName", "订单流程");
             page.SetValue("FDescription", "新");
             page.SetValue("FTitle", "0 0 9 * * ?");
             page.ClickBarItem("tbSave");
@@ -30,6 +31,7 @@ namespace Kingdee.BOS.IBPM.PlugIn.Tests
             Assert.True(page.IsClosed);
             var saved = Returned<FlowElement>(page);
             Assert.Equal("新", saved.Description.ToString());
+            Assert.Equal(new[] { "Order flow", "订单流程" }, new[] { saved.DisplayName[1033], saved.DisplayName[2052] });
             Assert.Equal("0 0 9 * * ?", saved.Config.Cron);
         }
 
@@ -56,23 +58,25 @@ namespace Kingdee.BOS.IBPM.PlugIn.Tests
         [Fact]
         public void ServiceNodeReturnsItsActionOrRefusesWithoutOne()
         {
-            var node = new ServiceNodeElement { NodeId = "N1", DisplayName = new LocaleValue("推送"), ActionId = "A002" };
+            var node = new ServiceNodeElement { NodeId = "N1", DisplayName = new LocaleValue("推送"), ActionId = "A001" };
             var page = Open("IBPM_D_ServiceNode", ("inputData", Serialize(node)));
             Assert.Equal("N1", page.Model.GetValue("FActivityId"));
-            Assert.Equal("A002", ((Kingdee.BOS.Orm.DataEntity.DynamicObject)page.Model.GetValue("FActionId"))["Id"]);
+            Assert.Equal("A001", ((Kingdee.BOS.Orm.DataEntity.DynamicObject)page.Model.GetValue("FActionId"))["Id"]);
 
-            var args = new Kingdee.BOS.Core.DynamicForm.PlugIn.Args.BeforeF7SelectEventArgs { FieldKey = "FActionId" };
-            page.Raise(p => p.BeforeF7Select(args));
-            Assert.False(args.IsShowApproved);
+            page.F7("FActionId");
+            var actions = (Kingdee.BOS.Web.ListView)Page("IBPM_Action");
+            Assert.Contains(actions.Rows, r => (string)r["Id"] == "A002");
+            actions.ReturnSelected("A002");
+            Assert.Equal("A002", ((Kingdee.BOS.Orm.DataEntity.DynamicObject)page.Model.GetValue("FActionId"))["Id"]);
 
             page.SetValue("FActionId", null);
             page.ClickBarItem("tbSave");
             Assert.Contains("error [IBPM_D_ServiceNode] 请设置动作", Log);
             Assert.Null(page.ReturnData);
 
-            page.SetValue("FActionId", "A001");
+            page.SetValue("FActionId", "A002");
             page.ClickBarItem("tbSave");
-            Assert.Equal("A001", Returned<ServiceNodeElement>(page).ActionId);
+            Assert.Equal("A002", Returned<ServiceNodeElement>(page).ActionId);
         }
 
         [Fact]

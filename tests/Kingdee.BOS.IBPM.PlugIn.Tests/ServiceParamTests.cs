@@ -41,6 +41,7 @@ namespace Kingdee.BOS.IBPM.PlugIn.Tests
             Assert.Equal("1002", receivers.Members.Single().Id);
 
             bill.SetValue("FFormId", "SAL_OUTSTOCK");
+            Assert.Equal("SAL_SaleOrder", ((DynamicObject)DataStore.Find("IBPM_MessageDef", "MD001")["FormId"])["Id"]);
             Assert.True(param.IsClosed);
             Assert.Equal("SAL_OUTSTOCK", Page("IBPM_SrvParamMessageDef").OpenParameter.CustomParams["BillFormId"]);
         }
