@@ -61,10 +61,7 @@ namespace Kingdee.BOS
     {
         public KDException(string code, string message) : base(message)
         {
-            Code = code;
         }
-
-        public string Code { get; }
     }
 
     public class KDBusinessException : KDException

@@ -5,9 +5,8 @@
 // The filter grid's rows, as FilterObject.Setting takes them and GetFilterRows gives them back, are a JSON array of
 //   {"Left": "(", "FieldName": "FBillNo", "Compare": "67", "Value": "SO1", "Right": ")", "Logic": "0"}
 // Left / Right: the row's brackets ("", "(", "((" …; ")" …). FieldName: the filter field (FilterField.FieldName).
-// Compare: the compare type's Id (its Name is taken as well). Value: the text typed in; IN / NOT IN take a list
-// separated by commas. Logic: how the row joins the NEXT row, the logic's Id ("0" AND, "1" OR; AND, OR and the names
-// are taken as well); AND when missing, the last row's is not used. A row without FieldName is an empty grid row and is
+// Compare: the compare type's Id. Value: the text typed in; IN / NOT IN take a list separated by commas. Logic: how
+// the row joins the NEXT row, the logic's Id ("0" AND, "1" OR); AND when missing, the last row's is not used. A row without FieldName is an empty grid row and is
 // left out.
 using System;
 using System.Collections;
@@ -31,8 +30,6 @@ namespace Kingdee.BOS
         SqlVarchar,
         SqlNvarchar,
         SqlChar,
-        SqlInt,
-        SqlBigInt,
         SqlDecimal,
         SqlDatetime
     }
@@ -101,22 +98,19 @@ namespace Kingdee.BOS.Core.CommonFilter
         internal string Pattern { get; }
     }
 
-    /// <summary>The compare types and logics of the filter grid, named in the user's language.</summary>
+    /// <summary>The compare types and logics of the filter grid.</summary>
     public class FilterMetaData
     {
-        internal FilterMetaData(int lcid)
+        internal FilterMetaData()
         {
-            // traditional Chinese writes 於 where simplified writes 于
-            bool traditional = lcid == 3076 || lcid == 1028;
-            Func<string, string> name = s => traditional ? s.Replace("于", "於") : s;
             CompareTypes = new List<CompareType>
             {
-                new CompareType("67", name("等于"), "=", CompareKind.Binary),
-                new CompareType("83", name("不等于"), "<>", CompareKind.Binary),
-                new CompareType("21", name("大于"), ">", CompareKind.Binary),
-                new CompareType("22", name("小于"), "<", CompareKind.Binary),
-                new CompareType("36", name("大于等于"), ">=", CompareKind.Binary),
-                new CompareType("39", name("小于等于"), "<=", CompareKind.Binary),
+                new CompareType("67", "等于", "=", CompareKind.Binary),
+                new CompareType("83", "不等于", "<>", CompareKind.Binary),
+                new CompareType("21", "大于", ">", CompareKind.Binary),
+                new CompareType("22", "小于", "<", CompareKind.Binary),
+                new CompareType("36", "大于等于", ">=", CompareKind.Binary),
+                new CompareType("39", "小于等于", "<=", CompareKind.Binary),
                 new CompareType("17", "包含", "like", CompareKind.Like, "%{0}%"),
                 new CompareType("18", "不包含", "not like", CompareKind.Like, "%{0}%"),
                 new CompareType("60", "左包含", "like", CompareKind.Like, "{0}%"),
@@ -128,7 +122,7 @@ namespace Kingdee.BOS.Core.CommonFilter
             };
             Logics = new List<FilterLogic>
             {
-                new FilterLogic("0", traditional ? "並且" : "并且", "AND"),
+                new FilterLogic("0", "并且", "AND"),
                 new FilterLogic("1", "或者", "OR")
             };
         }
@@ -146,29 +140,11 @@ namespace Kingdee.BOS.Core.CommonFilter
             return json;
         }
 
-        /// <summary>The compare type of that Id, else of that Name; null when there is none.</summary>
-        internal CompareType FindCompareType(string idOrName)
-        {
-            if (string.IsNullOrWhiteSpace(idOrName))
-            {
-                return null;
-            }
-            string s = idOrName.Trim();
-            return CompareTypes.FirstOrDefault(c => c.Id == s)
-                ?? CompareTypes.FirstOrDefault(c => string.Equals(c.Name, s, StringComparison.OrdinalIgnoreCase));
-        }
+        /// <summary>The compare type of that Id; null when there is none.</summary>
+        internal CompareType FindCompareType(string id) => CompareTypes.FirstOrDefault(c => c.Id == id?.Trim());
 
-        /// <summary>The logic of that Id, Operate or Name; AND when empty, null when unknown.</summary>
-        internal FilterLogic FindLogic(string text)
-        {
-            if (string.IsNullOrWhiteSpace(text))
-            {
-                return Logics[0];
-            }
-            string s = text.Trim();
-            return Logics.FirstOrDefault(l => l.Id == s)
-                ?? Logics.FirstOrDefault(l => string.Equals(l.Operate, s, StringComparison.OrdinalIgnoreCase) || string.Equals(l.Name, s, StringComparison.OrdinalIgnoreCase));
-        }
+        /// <summary>The logic of that Id; AND when empty, null when unknown.</summary>
+        internal FilterLogic FindLogic(string id) => string.IsNullOrWhiteSpace(id) ? Logics[0] : Logics.FirstOrDefault(l => l.Id == id.Trim());
     }
 
     /// <summary>A field the filter grid offers.</summary>
@@ -193,7 +169,7 @@ namespace Kingdee.BOS.Core.CommonFilter
 
         public string DefaultCompareID { get; set; }
 
-        /// <summary>How the value is written: SqlDatetime as {ts''}, SqlDecimal / SqlInt / SqlBigInt as a number, else N''.</summary>
+        /// <summary>How the value is written: SqlDatetime as {ts''}, SqlDecimal as a number, else N''.</summary>
         public SqlStorageType FieldType { get; set; }
 
         /// <summary>The kind of metadata element the field comes from.</summary>
@@ -279,10 +255,7 @@ namespace Kingdee.BOS.Core.CommonFilter
 
         public List<FilterRow> FilterRows { get; set; } = new List<FilterRow>();
 
-        /// <summary>The entities the filter selects from, as the grid has them (",FBillHead,FEntity,").</summary>
-        internal string SelectEntity { get; private set; } = string.Empty;
-
-        private FilterMetaData MetaData => FilterMetaData ?? (FilterMetaData = new FilterMetaData(2052));
+        private FilterMetaData MetaData => FilterMetaData ?? (FilterMetaData = new FilterMetaData());
 
         /// <summary>Adds the field; one of the same FieldName is replaced.</summary>
         public void AddField(FilterField field)
@@ -298,9 +271,9 @@ namespace Kingdee.BOS.Core.CommonFilter
             }
         }
 
+        /// <summary>The entities the filter selects from, as the grid has them; the stand-in filters all fields it holds.</summary>
         public void SetSelectEntity(string entityKeys)
         {
-            SelectEntity = entityKeys ?? string.Empty;
         }
 
         /// <summary>The fields of that entity ("FBILLHEAD" is the head, any case) as the grid takes them.</summary>
@@ -408,8 +381,6 @@ namespace Kingdee.BOS.Core.CommonFilter
                     }
                     return WriteDate(date);
                 case SqlStorageType.SqlDecimal:
-                case SqlStorageType.SqlInt:
-                case SqlStorageType.SqlBigInt:
                     if (!decimal.TryParse(value, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal number))
                     {
                         throw new KDBusinessException("FilterValueNotNumber", string.Format("过滤条件第{0}行“{1}”的值“{2}”不是数字", rowNumber, field.Caption, value));
@@ -509,13 +480,10 @@ namespace Kingdee.BOS.Model.CommonFilter
         /// <summary>The bill that is filtered.</summary>
         public BusinessInfo BillBusinessInfo { get; protected set; }
 
-        internal FormServiceProvider FormServiceProvider { get; private set; }
-
         public void SetContext(Context ctx, BusinessInfo businessInfo, FormServiceProvider provider)
         {
             Context = ctx;
             BusinessInfo = businessInfo;
-            FormServiceProvider = provider;
             if (BillBusinessInfo == null)
             {
                 BillBusinessInfo = businessInfo;
@@ -625,10 +593,10 @@ namespace Kingdee.BOS.ServiceHelper
 {
     public static class CommonFilterServiceHelper
     {
-        /// <summary>The compare types and logics of the filter grid in the user's language; every form has the same.</summary>
+        /// <summary>The compare types and logics of the filter grid; every form has the same.</summary>
         public static FilterMetaData GetFilterMetaData(Context ctx, string formId)
         {
-            return new FilterMetaData(ctx?.UserLocale?.LCID ?? 2052);
+            return new FilterMetaData();
         }
     }
 }

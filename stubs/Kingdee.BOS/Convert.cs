@@ -117,18 +117,10 @@ namespace Kingdee.BOS.ServiceHelper
             return rule;
         }
 
-        /// <summary>A mode by its number or its name; none means NoGroup.</summary>
+        /// <summary>A mode by its number or its name; none or another means NoGroup.</summary>
         private static GroupByMode ParseMode(string mode)
         {
-            if (string.IsNullOrWhiteSpace(mode))
-            {
-                return GroupByMode.NoGroup;
-            }
-            if (Enum.TryParse(mode.Trim(), true, out GroupByMode parsed) && Enum.IsDefined(typeof(GroupByMode), parsed))
-            {
-                return parsed;
-            }
-            throw new KDException("ConvertRule", "Unknown GroupByMode of a convert rule: " + mode);
+            return Enum.TryParse(mode?.Trim(), true, out GroupByMode parsed) && Enum.IsDefined(typeof(GroupByMode), parsed) ? parsed : GroupByMode.NoGroup;
         }
 
         private static string Text(DynamicObject row, string name) => ObjectUtils.Object2String(row[name]);

@@ -16,9 +16,7 @@ namespace Kingdee.BOS.Core.DynamicForm
     {
         Default,
         Modal,
-        NonModal,
         MainNewTabPage,
-        NewTabPage,
         InContainer,
         InCurrentForm
     }
@@ -94,14 +92,6 @@ namespace Kingdee.BOS.Core.DynamicForm
 
     public interface IDynamicFormModel
     {
-        Context Context { get; }
-
-        BusinessInfo BusinessInfo { get; }
-
-        BusinessInfo BillBusinessInfo { get; }
-
-        DynamicObject DataObject { get; }
-
         object GetValue(string key);
 
         object GetValue(string key, int row);
@@ -287,8 +277,6 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn.Args
         public string Key { get; set; }
 
         public object Value { get; set; }
-
-        public bool Cancel { get; set; }
     }
 
     public class BeforeF7SelectEventArgs : EventArgs
@@ -298,8 +286,6 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn.Args
         public int Row { get; set; }
 
         public bool IsShowApproved { get; set; } = true;
-
-        public bool Cancel { get; set; }
 
         public ListRegularFilterParameter ListFilterParameter { get; } = new ListRegularFilterParameter();
     }
@@ -332,7 +318,6 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn.Args
 
     public class BeforeClosedEventArgs : EventArgs
     {
-        public bool Cancel { get; set; }
     }
 
     public class AfterDoOperationEventArgs : EventArgs
@@ -355,7 +340,6 @@ namespace Kingdee.BOS.Core.Bill.PlugIn.Args
 {
     public class BeforeSaveEventArgs : EventArgs
     {
-        public bool Cancel { get; set; }
     }
 }
 

@@ -83,7 +83,7 @@ namespace Kingdee.BOS.Core.Metadata
         {
             var head = Entrys[0];
             var sub = new BusinessInfo { Form = Form };
-            var subHead = new HeadEntity { Key = head.Key, Name = head.Name, EntryPkFieldName = head.EntryPkFieldName };
+            var subHead = new HeadEntity { Key = head.Key, Name = head.Name };
             subHead.Fields.AddRange(head.Fields.Where(f => fieldKeys.Any(k => string.Equals(k, f.Key, StringComparison.OrdinalIgnoreCase))));
             sub.Entrys.Add(subHead);
             return sub;
@@ -102,7 +102,7 @@ namespace Kingdee.BOS.Core.Metadata
                 }
                 else
                 {
-                    type.RegisterProperty(entity.EntryName, typeof(DynamicObjectCollection));
+                    type.RegisterProperty(entity.EntryName);
                 }
             }
             return type;
@@ -148,9 +148,6 @@ namespace Kingdee.BOS.Core.Metadata.FormElement
     {
         public string Id { get => Key; set => Key = value; }
 
-        /// <summary>bill, list-only, base data or dynamic form.</summary>
-        public string FormType { get; set; }
-
         public List<string> PlugIns { get; } = new List<string>();
 
         public List<string> ListPlugIns { get; } = new List<string>();
@@ -163,8 +160,7 @@ namespace Kingdee.BOS.Core.Metadata.EntityElement
 {
     public enum EntityType
     {
-        Entity = 0,
-        SplitEntity = 1
+        Entity = 0
     }
 
     public partial class Entity : Element
@@ -175,8 +171,6 @@ namespace Kingdee.BOS.Core.Metadata.EntityElement
 
         /// <summary>The entry's property on the data object: its key without the leading F unless the metadata names another.</summary>
         public string EntryName { get; set; }
-
-        public string EntryPkFieldName { get; set; } = "Id";
     }
 
     public class HeadEntity : Entity

@@ -36,8 +36,6 @@ namespace Kingdee.BOS.Model
 
         public BusinessInfo BusinessInfo { get; protected set; }
 
-        public BusinessInfo BillBusinessInfo => BusinessInfo;
-
         public DynamicObject DataObject { get; protected set; }
 
         public void SetContext(Context ctx, BusinessInfo info, FormServiceProvider provider)

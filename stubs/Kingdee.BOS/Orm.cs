@@ -7,15 +7,12 @@ namespace Kingdee.BOS.Orm.DataEntity
 {
     public class DynamicProperty
     {
-        public DynamicProperty(string name, Type propertyType = null)
+        public DynamicProperty(string name)
         {
             Name = name;
-            PropertyType = propertyType ?? typeof(object);
         }
 
         public string Name { get; }
-
-        public Type PropertyType { get; }
     }
 
     public class DynamicObjectType
@@ -31,12 +28,12 @@ namespace Kingdee.BOS.Orm.DataEntity
 
         public IList<DynamicProperty> Properties => _properties;
 
-        public DynamicProperty RegisterProperty(string name, Type type = null)
+        public DynamicProperty RegisterProperty(string name)
         {
             var p = _properties.FirstOrDefault(x => string.Equals(x.Name, name, StringComparison.OrdinalIgnoreCase));
             if (p == null)
             {
-                p = new DynamicProperty(name, type);
+                p = new DynamicProperty(name);
                 _properties.Add(p);
             }
             return p;

@@ -289,8 +289,7 @@ namespace Kingdee.BOS.Web
             }
             catch (Exception ex)
             {
-                Exception inner = ex is System.Reflection.TargetInvocationException && ex.InnerException != null ? ex.InnerException : ex;
-                ShowErrMessage(inner.Message, "", MessageBoxType.Error);
+                ShowErrMessage(ex.Message, "", MessageBoxType.Error);
                 return false;
             }
         }
@@ -334,12 +333,7 @@ namespace Kingdee.BOS.Web
             {
                 return;
             }
-            var args = new BeforeClosedEventArgs();
-            Raise(p => p.BeforeClosed(args));
-            if (args.Cancel)
-            {
-                return;
-            }
+            Raise(p => p.BeforeClosed(new BeforeClosedEventArgs()));
             IsClosed = true;
             FormRuntime.Pages.Remove(PageId);
             FormRuntime.Log.Add($"close {OpenParameter.FormId} page={PageId}" + (DialogResult == MessageBoxResult.None ? "" : " result=" + DialogResult)
@@ -363,7 +357,7 @@ namespace Kingdee.BOS.Web
         {
             var args = new BeforeUpdateValueEventArgs { Key = key, Value = value };
             Raise(p => p.BeforeUpdateValue(args));
-            if (!args.Cancel && Model.BusinessInfo?.GetField(key) != null)
+            if (Model.BusinessInfo?.GetField(key) != null)
             {
                 Raise(() => Model.SetValue(key, args.Value, row));
             }
@@ -393,7 +387,7 @@ namespace Kingdee.BOS.Web
             }
             var args = new BeforeF7SelectEventArgs { FieldKey = fieldKey, Row = row };
             Raise(p => p.BeforeF7Select(args));
-            if (args.Cancel || !(Model.BusinessInfo?.GetField(fieldKey) is Kingdee.BOS.Core.Metadata.FieldElement.BaseDataField field))
+            if (!(Model.BusinessInfo?.GetField(fieldKey) is Kingdee.BOS.Core.Metadata.FieldElement.BaseDataField field))
             {
                 return;
             }
@@ -434,7 +428,7 @@ namespace Kingdee.BOS.Web
         public void Save()
         {
             var args = new BeforeSaveEventArgs();
-            if (!Raise(p => (p as AbstractBillPlugIn)?.BeforeSave(args)) || args.Cancel)
+            if (!Raise(p => (p as AbstractBillPlugIn)?.BeforeSave(args)))
             {
                 return;
             }

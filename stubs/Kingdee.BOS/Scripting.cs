@@ -9,15 +9,10 @@ namespace Kingdee.BOS.Scripting
 
     public delegate bool TrySetValueHandler(string key, object value);
 
-    /// <summary>
-    /// The values of an expression's variables. Plain, it keeps them itself; a subclass overrides TryGetValue /
-    /// TrySetValue, or binds handlers that are asked instead.
-    /// </summary>
+    /// <summary>The values of an expression's variables: a subclass overrides TryGetValue / TrySetValue, or binds a handler that is asked instead.</summary>
     public class ExpressionContext
     {
-        private readonly Dictionary<string, object> _values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
         private TryGetValueHandler _getField;
-        private TrySetValueHandler _setField;
 
         public void BindGetField(TryGetValueHandler handler)
         {
@@ -26,19 +21,15 @@ namespace Kingdee.BOS.Scripting
 
         public void BindSetField(TrySetValueHandler handler)
         {
-            _setField = handler;
         }
 
         public virtual bool TryGetValue(string key, out object value)
         {
-            return _values.TryGetValue(key, out value);
+            value = null;
+            return false;
         }
 
-        public virtual bool TrySetValue(string key, object value)
-        {
-            _values[key] = value;
-            return true;
-        }
+        public virtual bool TrySetValue(string key, object value) => false;
 
         /// <summary>The value through the bound handler, else TryGetValue.</summary>
         internal bool GetFieldValue(string key, out object value)

@@ -72,7 +72,7 @@ namespace Kingdee.BOS.Web
 
         private static FormMetadata Build(string formId, JSONObject json)
         {
-            var form = new Form { Id = formId, Name = new LocaleValue(Text(json, "name") ?? formId), FormType = Text(json, "type") ?? "dynamic", Source = json };
+            var form = new Form { Id = formId, Name = new LocaleValue(Text(json, "name") ?? formId), Source = json };
             form.PlugIns.AddRange(Strings(json, "plugins"));
             form.ListPlugIns.AddRange(Strings(json, "listPlugins"));
             foreach (JSONObject op in Objects(json, "operations"))
@@ -220,7 +220,7 @@ namespace Kingdee.BOS.Web
         }
 
         /// <summary>A copy of the object with copies of its entry rows; the base data it refers to is shared.</summary>
-        public static DynamicObject Copy(DynamicObject source)
+        internal static DynamicObject Copy(DynamicObject source)
         {
             var copy = new DynamicObject(source.DynamicObjectType);
             foreach (string name in source.PropertyNames.ToList())
@@ -231,7 +231,7 @@ namespace Kingdee.BOS.Web
         }
 
         /// <summary>A row is audited unless it holds an FDocumentStatus other than C.</summary>
-        public static bool IsAudited(DynamicObject row) => row?["FDocumentStatus"] == null || Convert.ToString(row["FDocumentStatus"]) == "C";
+        internal static bool IsAudited(DynamicObject row) => row?["FDocumentStatus"] == null || Convert.ToString(row["FDocumentStatus"]) == "C";
 
         /// <summary>A data row of a data file: nested objects become DynamicObjects, arrays of objects collections.</summary>
         public static DynamicObject FromJson(string formId, JSONObject json)
@@ -266,10 +266,7 @@ namespace Kingdee.BOS
 {
     public enum KDDbType
     {
-        String,
-        Int64,
-        Int32,
-        DateTime
+        String
     }
 
     public class SqlParam
@@ -277,13 +274,10 @@ namespace Kingdee.BOS
         public SqlParam(string name, KDDbType dbType, object value)
         {
             Name = name;
-            DbType = dbType;
             Value = value;
         }
 
         public string Name { get; }
-
-        public KDDbType DbType { get; }
 
         public object Value { get; }
     }
@@ -322,7 +316,7 @@ namespace Kingdee.BOS.ServiceHelper
     public static class BusinessDataServiceHelper
     {
         /// <summary>The stored objects of the form (the selector names columns the caller reads; all are there).</summary>
-        public static DynamicObject[] Load(Context ctx, string formId, List<SelectorItemInfo> selector = null, object filter = null)
+        public static DynamicObject[] Load(Context ctx, string formId, List<SelectorItemInfo> selector = null)
         {
             return DataStore.Table(formId).ToArray();
         }
@@ -404,11 +398,8 @@ namespace Kingdee.BOS.ServiceHelper
 
     public static class LogServiceHelper
     {
-        public static List<LogObject> Logs { get; } = new List<LogObject>();
-
         public static void WriteLog(Context ctx, LogObject log)
         {
-            Logs.Add(log);
             Console.WriteLine($"log {log.ObjectTypeId} {log.pkValue} {log.OperateName}: {log.Description}");
         }
     }
@@ -449,8 +440,6 @@ namespace Kingdee.BOS.Log
 {
     public static class Logger
     {
-        public static List<string> Lines { get; } = new List<string>();
-
         public static void Error(string subSystem, string message, Exception ex) => Write("ERROR", subSystem, message + (ex == null ? "" : " " + ex.Message));
 
         public static void Info(string subSystem, string message) => Write("INFO", subSystem, message);
@@ -459,9 +448,7 @@ namespace Kingdee.BOS.Log
 
         private static void Write(string level, string subSystem, string message)
         {
-            string line = $"{level} [{subSystem}] {message}";
-            Lines.Add(line);
-            Console.WriteLine(line);
+            Console.WriteLine($"{level} [{subSystem}] {message}");
         }
     }
 }

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Kingdee.BOS.IBPM.PlugIn.Tests
 {
-    /// <summary>Job 21: auto-push parameters.</summary>
+    /// <summary>The auto-push parameters, IBPM_SrvParamAutoConvert.</summary>
     public class AutoConvertTests : RuntimeTest
     {
         [Fact]

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Kingdee.BOS.IBPM.PlugIn.Tests
 {
-    /// <summary>Jobs 11–12: condition expressions in the designer and condition definitions.</summary>
+    /// <summary>The designer's condition expression, IBPM_D_Condition, and the condition definition, IBPM_Condition.</summary>
     public class ConditionTests : RuntimeTest
     {
         private const string TreeDataSource = "[[\"系统变量\",\"CurrentUserId\",\"当前用户\",\"System\"],[\"函数\",\"max\",\"最大值\",\"Function\"]]";

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Kingdee.BOS.IBPM.PlugIn.Tests
 {
-    /// <summary>Jobs 5–9: the designer's flow, line, service node and handler node settings, and the container.</summary>
+    /// <summary>The designer's flow, line, service node and handler node settings and its container: IBPM_D_Flow, IBPM_D_Line, IBPM_D_ServiceNode, IBPM_D_HandlerNode, IBPM_D_Container.</summary>
     public class DesignerTests : RuntimeTest
     {
         private static string Serialize(object element) => new IBPMSerializer().SerializeToBase64(element);

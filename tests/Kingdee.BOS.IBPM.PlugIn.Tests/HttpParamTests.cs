@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Kingdee.BOS.IBPM.PlugIn.Tests
 {
-    /// <summary>Jobs 18–20: invoke-HTTP parameters with OAuth2 and custom token authorisation, against a listener on 127.0.0.1.</summary>
+    /// <summary>The invoke-HTTP parameters, IBPM_SrvParamInvokeHttp, with their OAuth2 and custom token settings, IBPM_SrvParamOAuth2 and IBPM_SrvParamCustomAuth, against a listener on 127.0.0.1.</summary>
     public class HttpParamTests : RuntimeTest, IDisposable
     {
         private readonly HttpListener _listener = new HttpListener();

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Kingdee.BOS.IBPM.PlugIn.Tests
 {
-    /// <summary>Jobs 22–25: process manager centre, instance frame and lists, fixing an action's conditions.</summary>
+    /// <summary>The process manager centre, IBPM_ProcManager, its instance frame and lists, IBPM_PMProcInstFrame, IBPM_PMProcInst and IBPM_PMProcInstEnd, and ActionHelper fixing an action's conditions.</summary>
     public class ManagerTests : RuntimeTest
     {
         [Fact]

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Kingdee.BOS.IBPM.PlugIn.Tests
 {
-    /// <summary>Job 10: the participant designer, its handlers and the builder.</summary>
+    /// <summary>The participant designer, IBPM_D_Participant, its handlers and its builder.</summary>
     public class ParticipantTests : RuntimeTest
     {
         private static DynamicFormView OpenParticipants(params IMember[] members)

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Kingdee.BOS.IBPM.PlugIn.Tests
 {
-    /// <summary>Jobs 1–4: process design centre, action list, process bill, publishing a version.</summary>
+    /// <summary>The process design centre and bill, IBPM_ProcDef, the action list, IBPM_Action, and publishing a version, IBPM_Publisher.</summary>
     public class ProcessDefinitionTests : RuntimeTest
     {
         [Fact]

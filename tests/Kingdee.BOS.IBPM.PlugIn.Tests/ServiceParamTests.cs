@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Kingdee.BOS.IBPM.PlugIn.Tests
 {
-    /// <summary>Jobs 13–17: message definitions and the start-flow, send-message, message and execute-operation parameters.</summary>
+    /// <summary>The message definition, IBPM_MessageDef, and the parameters IBPM_SrvParamMessageDef, IBPM_SrvParamStartFlow, IBPM_SrvParamSendMessage and IBPM_SrvParamExecuteOperation.</summary>
     public class ServiceParamTests : RuntimeTest
     {
         private static JSONObject ReturnedJson(DynamicFormView page)

@@ -8,11 +8,6 @@ namespace Kingdee.BOS.IBPM.Model.Designer
         /// <summary>
         /// 禁用
         /// </summary>
-        Disable = 0,
-
-        /// <summary>
-        /// 启用
-        /// </summary>
-        Enable = 1
+        Disable = 0
     }
 }
