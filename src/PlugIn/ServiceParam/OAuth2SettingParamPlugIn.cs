@@ -24,72 +24,72 @@ namespace Kingdee.BOS.IBPM.PlugIn.ServiceParam
         public override void SetServiceParaData(JSONObject jsonObj)
         {
             //读取地址
-            jsonObj.TryGetValue("TokenURL", string.Empty, out string urltokenurl); ;
+            jsonObj.TryGetValue("TokenURL", string.Empty, out string tokenUrl);
             //AccessToken路径
-            jsonObj.TryGetValue("TokenPath", string.Empty, out string urlTokenPath);
+            jsonObj.TryGetValue("TokenPath", string.Empty, out string tokenPath);
             //Token过期时间
-            jsonObj.TryGetValue("ExpireTime", string.Empty, out string urlexpiretime);
+            jsonObj.TryGetValue("ExpireTime", string.Empty, out string expireTime);
             //认证方式
-            jsonObj.TryGetValue("Certification", string.Empty, out string jurlccdvlb);
+            jsonObj.TryGetValue("Certification", string.Empty, out string certification);
             //客户ID
-            jsonObj.TryGetValue("ClientID", string.Empty, out string jurlclientid);
+            jsonObj.TryGetValue("ClientID", string.Empty, out string clientId);
             //客户端密钥
-            jsonObj.TryGetValue("ClientSecret", string.Empty, out string jurlclientsecret);
+            jsonObj.TryGetValue("ClientSecret", string.Empty, out string clientSecret);
             //扩展参数
-            jsonObj.TryGetValue("Params", (JSONArray)null, out JSONArray jsonArray);
+            jsonObj.TryGetValue("Params", null, out JSONArray paramsArray);
 
-            this.Model.SetValue("FTokenURL", urltokenurl);
-            this.Model.SetValue("FTokenPath", urlTokenPath);
-            this.Model.SetValue("FExpireTime", urlexpiretime);
-            this.Model.SetValue("FCertification", jurlccdvlb);
-            this.Model.SetValue("FClientID", jurlclientid);
-            this.Model.SetValue("FClientSecret", jurlclientsecret);
-            if (ListUtils.IsEmpty<object>((IEnumerable<object>)jsonArray))
+            this.Model.SetValue("FTokenURL", tokenUrl);
+            this.Model.SetValue("FTokenPath", tokenPath);
+            this.Model.SetValue("FExpireTime", expireTime);
+            this.Model.SetValue("FCertification", certification);
+            this.Model.SetValue("FClientID", clientId);
+            this.Model.SetValue("FClientSecret", clientSecret);
+            if (ListUtils.IsEmpty(paramsArray))
                 return;
             int index = 0;
-            Entity entryRow = this.View.BusinessInfo.GetEntity("FEntityPara");
-            foreach (JSONObject jsonObj1 in (List<object>)jsonArray)
+            Entity paraEntity = this.View.BusinessInfo.GetEntity("FEntityPara");
+            foreach (JSONObject p in paramsArray)
             {
-                jsonObj1.TryGetValue<string>("Key", string.Empty, out string str1);
-                jsonObj1.TryGetValue<string>("Value", string.Empty, out string str2);
-                jsonObj1.TryGetValue<string>("TestValue", string.Empty, out string str3);
-                this.Model.CreateNewEntryRow(entryRow, index);
-                this.Model.SetValue("FKey", (object)str1, index);
-                this.Model.SetValue("FValue", (object)str2, index);
-                this.Model.SetValue("FTestValue", (object)str3, index++);
+                p.TryGetValue<string>("Key", string.Empty, out string key);
+                p.TryGetValue<string>("Value", string.Empty, out string value);
+                p.TryGetValue<string>("TestValue", string.Empty, out string testValue);
+                this.Model.CreateNewEntryRow(paraEntity, index);
+                this.Model.SetValue("FKey", key, index);
+                this.Model.SetValue("FValue", value, index);
+                this.Model.SetValue("FTestValue", testValue, index++);
             }
         }
 
         public override JSONObject GetServiceParaData()
         {
-            var jsonArray = new JSONArray();
+            var paramsArray = new JSONArray();
             var entityDataObject = this.Model.GetEntityDataObject(this.View.BusinessInfo.GetEntity("FEntityPara"));
-            if (!ListUtils.IsEmpty<DynamicObject>((IEnumerable<DynamicObject>)entityDataObject))
+            if (!ListUtils.IsEmpty(entityDataObject))
             {
-                entityDataObject.ToList<DynamicObject>().ForEach((System.Action<DynamicObject>)(k =>
+                entityDataObject.ToList().ForEach(k =>
                 {
-                    string str1 = ObjectUtils.Object2String(k["Key"]);
-                    string str2 = ObjectUtils.Object2String(k["Value"]);
-                    string str3 = ObjectUtils.Object2String(k["TestValue"]);
-                    if (ObjectUtils.IsNullOrEmptyOrWhiteSpace((object)str1))
+                    string key = ObjectUtils.Object2String(k["Key"]);
+                    string value = ObjectUtils.Object2String(k["Value"]);
+                    string testValue = ObjectUtils.Object2String(k["TestValue"]);
+                    if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(key))
                         return;
                     var jsonObject = new JSONObject();
-                    jsonObject.Put("Key", (object)str1);
-                    jsonObject.Put("Value", (object)str2);
-                    jsonObject.Put("TestValue", (object)str3);
-                    jsonArray.Add((object)jsonObject);
-                }));
+                    jsonObject.Put("Key", key);
+                    jsonObject.Put("Value", value);
+                    jsonObject.Put("TestValue", testValue);
+                    paramsArray.Add(jsonObject);
+                });
             }
 
-            JSONObject jsonObject1 = new JSONObject();
-            jsonObject1.Put("TokenURL", this.Model.GetValue("FTokenURL"));
-            jsonObject1.Put("TokenPath", this.Model.GetValue("FTokenPath"));
-            jsonObject1.Put("ExpireTime", this.Model.GetValue("FExpireTime"));
-            jsonObject1.Put("Certification", this.Model.GetValue("FCertification"));
-            jsonObject1.Put("ClientID", this.Model.GetValue("FClientID"));
-            jsonObject1.Put("ClientSecret", this.Model.GetValue("FClientSecret"));
-            jsonObject1.Put("Params", (object)jsonArray);
-            return jsonObject1;
+            JSONObject json = new JSONObject();
+            json.Put("TokenURL", this.Model.GetValue("FTokenURL"));
+            json.Put("TokenPath", this.Model.GetValue("FTokenPath"));
+            json.Put("ExpireTime", this.Model.GetValue("FExpireTime"));
+            json.Put("Certification", this.Model.GetValue("FCertification"));
+            json.Put("ClientID", this.Model.GetValue("FClientID"));
+            json.Put("ClientSecret", this.Model.GetValue("FClientSecret"));
+            json.Put("Params", paramsArray);
+            return json;
         }
 
         public override string GetServiceParaDescription()
@@ -110,42 +110,42 @@ namespace Kingdee.BOS.IBPM.PlugIn.ServiceParam
                 return;
 
             string serviceParam = this.GetServiceParam();
-            if (ObjectUtils.IsNullOrEmptyOrWhiteSpace((object)serviceParam))
+            if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(serviceParam))
                 return;
 
-            this.View.ReturnToParentWindow((object)serviceParam);
+            this.View.ReturnToParentWindow(serviceParam);
             this.View.Close();
         }
 
         private void RunTest()
         {
-            string urlJson = ObjectUtils.GetString(this.Model.GetValue("FTokenURL"));
+            string tokenUrl = ObjectUtils.GetString(this.Model.GetValue("FTokenURL"));
             string clientID = ObjectUtils.GetString(this.Model.GetValue("FClientID"));
             string clientSecret = ObjectUtils.GetString(this.Model.GetValue("FClientSecret"));
-            if (ObjectUtils.IsNullOrEmptyOrWhiteSpace((object)urlJson))
+            if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(tokenUrl))
             {
                 this.View.ShowErrMessage(ResManager.LoadKDString("URL不能为空！", "00222901030038770", SubSystemType.WF), "");
                 return;
             }
-            var jsonArray = new JSONArray();
+            var paramsArray = new JSONArray();
             var entityDataObject = this.Model.GetEntityDataObject(this.View.BusinessInfo.GetEntity("FEntityPara"));
-            if (!ListUtils.IsEmpty<DynamicObject>((IEnumerable<DynamicObject>)entityDataObject))
+            if (!ListUtils.IsEmpty(entityDataObject))
             {
-                entityDataObject.ToList<DynamicObject>().ForEach((System.Action<DynamicObject>)(k =>
+                entityDataObject.ToList().ForEach(k =>
                 {
-                    string str1 = ObjectUtils.Object2String(k["Key"]);
-                    string str2 = ObjectUtils.Object2String(k["Value"]);
-                    string str3 = ObjectUtils.Object2String(k["TestValue"]);
-                    if (ObjectUtils.IsNullOrEmptyOrWhiteSpace((object)str1))
+                    string key = ObjectUtils.Object2String(k["Key"]);
+                    string value = ObjectUtils.Object2String(k["Value"]);
+                    string testValue = ObjectUtils.Object2String(k["TestValue"]);
+                    if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(key))
                         return;
                     var jsonObject = new JSONObject();
-                    jsonObject.Put("Key", (object)str1);
-                    jsonObject.Put("Value", (object)str2);
-                    jsonObject.Put("TestValue", (object)str3);
-                    jsonArray.Add((object)jsonObject);
-                }));
+                    jsonObject.Put("Key", key);
+                    jsonObject.Put("Value", value);
+                    jsonObject.Put("TestValue", testValue);
+                    paramsArray.Add(jsonObject);
+                });
             }
-            HttpResult httpResult = HttpServiceHelper.SendHttpForOAuth2(urlJson, jsonArray, clientID, clientSecret, true);
+            HttpResult httpResult = HttpServiceHelper.SendHttpForOAuth2(tokenUrl, paramsArray, clientID, clientSecret, true);
             if (httpResult.IsException)
             {
                 this.View.ShowErrMessage(httpResult.StatusDescription, "");
@@ -154,22 +154,22 @@ namespace Kingdee.BOS.IBPM.PlugIn.ServiceParam
 
             if (httpResult.StatusCode == HttpStatusCode.OK)
             {
-                if (ObjectUtils.IsNullOrEmptyOrWhiteSpace((object)httpResult.ResultString))
+                if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(httpResult.ResultString))
                 {
                     this.View.ShowMessage(ResManager.LoadKDString("返回结果为空！", "00222901030039270", SubSystemType.WF));
                     return;
                 }
 
-                string str = string.Format(ResManager.LoadKDString("获取状态值为空，返回结果：{0}", "00222901030039271", SubSystemType.WF), (object)httpResult.ResultString);
-                string strKey = ObjectUtils.GetString(this.Model.GetValue("FTokenPath"));
-                string jsonTagByKey = HttpServiceHelper.GetJsonTagByKey(httpResult.ResultString, strKey);
-                if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace((object)jsonTagByKey))
-                    str = string.Format(ResManager.LoadKDString("测试成功，返回结果{0}：{1}", "00222901030039272", SubSystemType.WF), (object)strKey, (object)jsonTagByKey);
-                this.View.ShowMessage(str);
+                string msg = string.Format(ResManager.LoadKDString("获取状态值为空，返回结果：{0}", "00222901030039271", SubSystemType.WF), httpResult.ResultString);
+                string tokenPath = ObjectUtils.GetString(this.Model.GetValue("FTokenPath"));
+                string tokenValue = HttpServiceHelper.GetJsonTagByKey(httpResult.ResultString, tokenPath);
+                if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(tokenValue))
+                    msg = string.Format(ResManager.LoadKDString("测试成功，返回结果{0}：{1}", "00222901030039272", SubSystemType.WF), tokenPath, tokenValue);
+                this.View.ShowMessage(msg);
             }
             else
             {
-                this.View.ShowMessage(string.Format(ResManager.LoadKDString("返回状态码：{0}；返回结果：{1}", "00222901030039273", SubSystemType.WF), (object)httpResult.StatusCode, (object)httpResult.ResultString));
+                this.View.ShowMessage(string.Format(ResManager.LoadKDString("返回状态码：{0}；返回结果：{1}", "00222901030039273", SubSystemType.WF), httpResult.StatusCode, httpResult.ResultString));
             }
         }
     }
