@@ -24,16 +24,16 @@ namespace Kingdee.BOS.IBPM.PlugIn.ServiceParam
     {
         private const string SessionName_Members = "IBPM_SessionName_Members";
         private string _formId;
-        private string _paricipantPageId;
+        private string _participantPageId;
 
         public override void OnInitialize(InitializeEventArgs e)
         {
             base.OnInitialize(e);
             this._formId = ObjectUtils.Object2String(this.View.OpenParameter.GetCustomParameter("BillFormId"));
-            if (ObjectUtils.IsNullOrEmptyOrWhiteSpace((object)this._formId))
+            if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(this._formId))
                 return;
 
-            FormMetadata formMetadata = FormMetaDataCache.GetCachedFormMetaData((Context)this.Context, this._formId);
+            FormMetadata formMetadata = FormMetaDataCache.GetCachedFormMetaData(this.Context, this._formId);
             if (formMetadata == null)
                 return;
 
@@ -43,9 +43,9 @@ namespace Kingdee.BOS.IBPM.PlugIn.ServiceParam
         public override void BeforeBindData(EventArgs e)
         {
             base.BeforeBindData(e);
-            if (ObjectUtils.IsNullOrEmptyOrWhiteSpace((object)this._formId))
+            if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(this._formId))
                 return;
-            this.Model.SetValue("FFormId", (object)this._formId);
+            this.Model.SetValue("FFormId", this._formId);
         }
 
         public override void AfterBindData(EventArgs e)
@@ -60,7 +60,7 @@ namespace Kingdee.BOS.IBPM.PlugIn.ServiceParam
             base.CustomEvents(e);
             if (!StringUtils.EqualsIgnoreCase(e.EventName, "Save") || this.View.ParentFormView == null)
                 return;
-            this.View.ParentFormView.Session["IBPM_SessionName_MessageDef"] = (object)this.GetServiceParam();
+            this.View.ParentFormView.Session["IBPM_SessionName_MessageDef"] = this.GetServiceParam();
         }
 
         public override JSONObject GetServiceParaData()
@@ -73,7 +73,7 @@ namespace Kingdee.BOS.IBPM.PlugIn.ServiceParam
             jsonObject.Put("ChkSMS", this.Model.GetValue("FChkSMS"));
             jsonObject.Put("ChkMobile", this.Model.GetValue("FChkMobile"));
             MemberCollection memberCollection = new MemberCollection();
-            IDynamicFormView view = ObjectUtils.IsNullOrEmptyOrWhiteSpace((object)this._paricipantPageId) ? (IDynamicFormView)null : this.View.GetView(this._paricipantPageId);
+            IDynamicFormView view = ObjectUtils.IsNullOrEmptyOrWhiteSpace(this._participantPageId) ? null : this.View.GetView(this._participantPageId);
             if (view != null)
             {
                 IDynamicFormViewService dynamicFormViewService = (IDynamicFormViewService)view;
@@ -81,8 +81,8 @@ namespace Kingdee.BOS.IBPM.PlugIn.ServiceParam
                 dynamicFormViewService.CustomEvents(pageId, "Save", "");
                 memberCollection.Members = this.GetMembers();
             }
-            string str = ListUtils.IsEmpty<IMember>((IEnumerable<IMember>)memberCollection.Members) ? string.Empty : new IBPMSerializer().SerializeToBase64((object)memberCollection);
-            jsonObject.Put("Receivers", (object)str);
+            string receivers = ListUtils.IsEmpty(memberCollection.Members) ? string.Empty : new IBPMSerializer().SerializeToBase64(memberCollection);
+            jsonObject.Put("Receivers", receivers);
             return jsonObject;
         }
 
@@ -93,68 +93,68 @@ namespace Kingdee.BOS.IBPM.PlugIn.ServiceParam
 
         public override void SetServiceParaData(JSONObject jsonObj)
         {
-            jsonObj.TryGetValue<string>("Title", string.Empty, out string str1);
-            jsonObj.TryGetValue<string>("Content", string.Empty, out string str2);
-            jsonObj.TryGetValue<bool>("ChkEmail", false, out bool flag1);
-            jsonObj.TryGetValue<bool>("ChkSMS", false, out bool flag2);
-            jsonObj.TryGetValue<bool>("ChkMobile", false, out bool flag3);
-            jsonObj.TryGetValue<string>("Receivers", string.Empty, out string str3);
-            MemberCollection memberCollection = ObjectUtils.IsNullOrEmptyOrWhiteSpace((object)str3) ? (MemberCollection)null : new IBPMSerializer().DeserializeFromBase64<MemberCollection>(str3);
-            this.Model.SetValue("FTitle", (object)str1);
-            this.Model.SetValue("FContent", (object)str2);
-            this.Model.SetValue("FChkEmail", (object)flag1);
-            this.Model.SetValue("FChkSMS", (object)flag2);
-            this.Model.SetValue("FChkMobile", (object)flag3);
-            this.View.Session["IBPM_SessionName_Members"] = memberCollection == null ? (object)null : (object)memberCollection.Members;
+            jsonObj.TryGetValue<string>("Title", string.Empty, out string title);
+            jsonObj.TryGetValue<string>("Content", string.Empty, out string content);
+            jsonObj.TryGetValue<bool>("ChkEmail", false, out bool chkEmail);
+            jsonObj.TryGetValue<bool>("ChkSMS", false, out bool chkSms);
+            jsonObj.TryGetValue<bool>("ChkMobile", false, out bool chkMobile);
+            jsonObj.TryGetValue<string>("Receivers", string.Empty, out string receivers);
+            MemberCollection memberCollection = ObjectUtils.IsNullOrEmptyOrWhiteSpace(receivers) ? null : new IBPMSerializer().DeserializeFromBase64<MemberCollection>(receivers);
+            this.Model.SetValue("FTitle", title);
+            this.Model.SetValue("FContent", content);
+            this.Model.SetValue("FChkEmail", chkEmail);
+            this.Model.SetValue("FChkSMS", chkSms);
+            this.Model.SetValue("FChkMobile", chkMobile);
+            this.View.Session[SessionName_Members] = memberCollection == null ? null : memberCollection.Members;
         }
 
         private void ShowFormParticipantDesigner()
         {
-            this._paricipantPageId = Guid.NewGuid().ToString();
+            this._participantPageId = Guid.NewGuid().ToString();
             DynamicFormShowParameter formShowParameter = new DynamicFormShowParameter();
             formShowParameter.FormId = "IBPM_D_Participant";
-            formShowParameter.PageId = this._paricipantPageId;
+            formShowParameter.PageId = this._participantPageId;
             formShowParameter.Caption = ResManager.LoadKDString("接收人", "00222901030038961", SubSystemType.WF);
             formShowParameter.OpenStyle.ShowType = ShowType.InContainer;
             formShowParameter.OpenStyle.TagetKey = "FTabParticipant";
-            this.View.ShowForm((FormShowParameter)formShowParameter);
+            this.View.ShowForm(formShowParameter);
         }
 
         private List<IMember> GetMembers()
         {
-            object obj = (object)null;
-            this.View.Session.TryGetValue("IBPM_SessionName_Members", out obj);
-            this.View.Session["IBPM_SessionName_Members"] = (object)null;
-            this.View.Session.Remove("IBPM_SessionName_Members");
-            return obj as List<IMember>;
+            object members = null;
+            this.View.Session.TryGetValue(SessionName_Members, out members);
+            this.View.Session[SessionName_Members] = null;
+            this.View.Session.Remove(SessionName_Members);
+            return members as List<IMember>;
         }
 
         public void InitDynamicTextData(BusinessInfo billBiz)
         {
-            DynamicTextVar[] dynamicTextVars = DynamicTextServiceHelper.GetDynamicTextVars((Context)this.Context, billBiz);
-            if (ListUtils.IsEmpty<DynamicTextVar>((IEnumerable<DynamicTextVar>)dynamicTextVars))
+            DynamicTextVar[] dynamicTextVars = DynamicTextServiceHelper.GetDynamicTextVars(this.Context, billBiz);
+            if (ListUtils.IsEmpty(dynamicTextVars))
                 return;
-            JSONArray jsonArray1 = new JSONArray();
-            JSONArray jsonArray2 = new JSONArray();
+            JSONArray headVars = new JSONArray();
+            JSONArray allVars = new JSONArray();
             foreach (DynamicTextVar dynamicTextVar in dynamicTextVars)
             {
-                JSONArray jsonArray3 = new JSONArray();
-                ((List<object>)jsonArray3).Add((object)dynamicTextVar.TypeName);
-                ((List<object>)jsonArray3).Add((object)dynamicTextVar.Text);
-                ((List<object>)jsonArray3).Add((object)dynamicTextVar.KeyNameText);
-                ((List<object>)jsonArray3).Add((object)dynamicTextVar.Key);
-                ((List<object>)jsonArray2).Add((object)jsonArray3);
+                JSONArray varRow = new JSONArray();
+                varRow.Add(dynamicTextVar.TypeName);
+                varRow.Add(dynamicTextVar.Text);
+                varRow.Add(dynamicTextVar.KeyNameText);
+                varRow.Add(dynamicTextVar.Key);
+                allVars.Add(varRow);
                 if (dynamicTextVar.Type == "BillHead")
-                    ((List<object>)jsonArray1).Add((object)jsonArray3);
+                    headVars.Add(varRow);
             }
-            this.View.GetControl<WorkflowDynamicText>("FTitle")?.SetPropertyData((object)jsonArray1);
-            this.View.GetControl<WorkflowDynamicText>("FContent")?.SetPropertyData((object)jsonArray2);
+            this.View.GetControl<WorkflowDynamicText>("FTitle")?.SetPropertyData(headVars);
+            this.View.GetControl<WorkflowDynamicText>("FContent")?.SetPropertyData(allVars);
         }
 
         private void HideMainMenu()
         {
-            bool flag = ObjectUtils.Object2Bool(this.View.OpenParameter.GetCustomParameter("HideMenu"), false);
-            if (!flag)
+            bool hideMenu = ObjectUtils.Object2Bool(this.View.OpenParameter.GetCustomParameter("HideMenu"), false);
+            if (!hideMenu)
                 return;
 
             var menu = this.View.LayoutInfo.GetFormAppearance().Menu;
