@@ -15,28 +15,28 @@ namespace Kingdee.BOS.IBPM.PlugIn.InfoCenter
         private const string FPanelProcInstRunning = "FPanelProcInstRunning";
         private const string FPanelProcInstCompleted = "FPanelProcInstCompleted";
         private Dictionary<string, string> dicBillPageId;
-        private int _statu;
+        private int _status;
 
         public override void OnInitialize(InitializeEventArgs e)
         {
             base.OnInitialize(e);
-            this.dicBillPageId = new Dictionary<string, string>((IEqualityComparer<string>)StringComparer.OrdinalIgnoreCase);
-            if (this._statu == 1)
+            this.dicBillPageId = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            if (this._status == 1)
             {
-                this.ShowProcForm("IBPM_PMProcInst", "FPanelProcInstRunning");
-                this.ShowProcForm("IBPM_PMProcInstEnd", "FPanelProcInstCompleted");
+                this.ShowProcForm("IBPM_PMProcInst", FPanelProcInstRunning);
+                this.ShowProcForm("IBPM_PMProcInstEnd", FPanelProcInstCompleted);
             }
             else
             {
-                this.ShowProcForm("IBPM_PMProcInst", "FPanelProcInstRunning");
-                this.ShowProcForm("IBPM_PMProcInstEnd", "FPanelProcInstCompleted");
+                this.ShowProcForm("IBPM_PMProcInst", FPanelProcInstRunning);
+                this.ShowProcForm("IBPM_PMProcInstEnd", FPanelProcInstCompleted);
             }
         }
 
         public override void AfterBindData(EventArgs e)
         {
             base.AfterBindData(e);
-            if (this._statu != 1)
+            if (this._status != 1)
                 return;
             this.View.GetControl<TabControl>("FTab").SelectedIndex = 1;
         }
@@ -45,7 +45,7 @@ namespace Kingdee.BOS.IBPM.PlugIn.InfoCenter
         {
             foreach (KeyValuePair<string, string> keyValuePair in this.dicBillPageId)
             {
-                if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace((object)keyValuePair.Value))
+                if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(keyValuePair.Value))
                 {
                     IDynamicFormView view = this.View.GetView(keyValuePair.Value);
                     if (view != null)
@@ -62,7 +62,7 @@ namespace Kingdee.BOS.IBPM.PlugIn.InfoCenter
         {
             if (this.dicBillPageId.ContainsKey(targetKey))
                 return;
-            DynamicFormShowParameter formShowParameter = isListForm ? (DynamicFormShowParameter)new ListShowParameter() : new DynamicFormShowParameter();
+            DynamicFormShowParameter formShowParameter = isListForm ? new ListShowParameter() : new DynamicFormShowParameter();
             formShowParameter.FormId = formId;
             formShowParameter.PageId = Guid.NewGuid().ToString();
             formShowParameter.OpenStyle.TagetKey = targetKey;
@@ -73,7 +73,7 @@ namespace Kingdee.BOS.IBPM.PlugIn.InfoCenter
                 foreach (string key in dicParam.Keys)
                     formShowParameter.CustomParams.Add(key, dicParam[key]);
             }
-            this.View.ShowForm((FormShowParameter)formShowParameter);
+            this.View.ShowForm(formShowParameter);
         }
     }
 }

@@ -25,29 +25,29 @@ namespace Kingdee.BOS.IBPM.PlugIn.InfoCenter
         public override void BarItemClick(BarItemClickEventArgs e)
         {
             base.ToolBarItemClick(e);
-            List<string> source = new List<string>();
+            List<string> selectedIds = new List<string>();
             if (this.ListView.SelectedRowsInfo != null)
             {
-                foreach (ListSelectedRow selectedRowsInfo in this.ListView.SelectedRowsInfo)
-                    source.Add(selectedRowsInfo.PrimaryKeyValue);
+                foreach (ListSelectedRow selectedRow in this.ListView.SelectedRowsInfo)
+                    selectedIds.Add(selectedRow.PrimaryKeyValue);
             }
             switch (e.BarItemKey.ToUpper())
             {
                 case "TBPAUSE":
-                    if (source.Count == 0)
+                    if (selectedIds.Count == 0)
                         break;
                     break;
                 case "TBABORTGROUP":
                 case "TBABORT":
-                    if (source.Count == 0)
+                    if (selectedIds.Count == 0)
                         break;
                     break;
                 case "TBABORTWITHOUTUNAUDIT":
-                    if (source.Count == 0)
+                    if (selectedIds.Count == 0)
                         break;
                     break;
                 case "TBRESUME":
-                    if (source.Count == 0)
+                    if (selectedIds.Count == 0)
                         break;
                     break;
                 case "TBVIEWPROCESS":
@@ -63,8 +63,8 @@ namespace Kingdee.BOS.IBPM.PlugIn.InfoCenter
         {
             if (this.ListView.CurrentSelectedRowInfo == null)
                 return;
-            string str = this.ListView.CurrentSelectedRowInfo.PrimaryKeyValue;
-            ObjectUtils.IsNullOrEmptyOrWhiteSpace((object)str);
+            string procInstId = this.ListView.CurrentSelectedRowInfo.PrimaryKeyValue;
+            ObjectUtils.IsNullOrEmptyOrWhiteSpace(procInstId);
         }
     }
 }

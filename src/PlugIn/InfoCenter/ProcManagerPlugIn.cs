@@ -20,8 +20,8 @@ namespace Kingdee.BOS.IBPM.PlugIn.InfoCenter
         public override void OnInitialize(InitializeEventArgs e)
         {
             base.OnInitialize(e);
-            this.dicBillPageId = new Dictionary<string, string>((IEqualityComparer<string>)StringComparer.OrdinalIgnoreCase);
-            this.ShowProcForm("IBPM_PMProcInstFrame", "FPanelProcInst", false);
+            this.dicBillPageId = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            this.ShowProcForm("IBPM_PMProcInstFrame", AssisEntryProcInstId, false);
         }
 
         public override void AfterBindData(EventArgs e)
@@ -41,21 +41,17 @@ namespace Kingdee.BOS.IBPM.PlugIn.InfoCenter
             string nodeId = e.NodeId;
             if (nodeId == null)
                 return;
-            switch (nodeId.Length)
+            switch (nodeId)
             {
-                case 14:
-                    if (!(nodeId == "FPanelProcInst"))
-                        break;
-                    this.ShowProcForm("IBPM_PMProcInstFrame", "FPanelProcInst", false);
-                    this.View.GetControl("FPanelProcInst").Visible = true;
-                    this.View.GetControl("FPanelLog").Visible = false;
+                case AssisEntryProcInstId:
+                    this.ShowProcForm("IBPM_PMProcInstFrame", AssisEntryProcInstId, false);
+                    this.View.GetControl(AssisEntryProcInstId).Visible = true;
+                    this.View.GetControl(AssisEntryLogId).Visible = false;
                     break;
-                case 9:
-                    if (!(nodeId == "FPanelLog"))
-                        break;
-                    this.ShowProcForm("IBPM_Log", "FPanelLog");
-                    this.View.GetControl("FPanelProcInst").Visible = false;
-                    this.View.GetControl("FPanelLog").Visible = true;
+                case AssisEntryLogId:
+                    this.ShowProcForm("IBPM_Log", AssisEntryLogId);
+                    this.View.GetControl(AssisEntryProcInstId).Visible = false;
+                    this.View.GetControl(AssisEntryLogId).Visible = true;
                     break;
             }
         }
@@ -64,7 +60,7 @@ namespace Kingdee.BOS.IBPM.PlugIn.InfoCenter
         {
             foreach (KeyValuePair<string, string> keyValuePair in this.dicBillPageId)
             {
-                if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace((object)keyValuePair.Value))
+                if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(keyValuePair.Value))
                 {
                     IDynamicFormView view = this.View.GetView(keyValuePair.Value);
                     if (view != null)
@@ -77,11 +73,11 @@ namespace Kingdee.BOS.IBPM.PlugIn.InfoCenter
         {
             return new List<TreeNode>()
       {
-        new TreeNode() { id = AssisEntryProcInstId, text = ResManager.LoadKDString("流程实例", "002406030017782", SubSystemType.WF, new object[0]), children = new List<TreeNode>() },
+        new TreeNode() { id = AssisEntryProcInstId, text = ResManager.LoadKDString("流程实例", "002406030017782", SubSystemType.WF), children = new List<TreeNode>() },
         new TreeNode()
         {
-          id = "FPanelLog",
-          text = ResManager.LoadKDString("流程日志", "002406030035598", SubSystemType.WF, new object[0]),
+          id = AssisEntryLogId,
+          text = ResManager.LoadKDString("流程日志", "002406030035598", SubSystemType.WF),
           children = new List<TreeNode>()
         }
       };
@@ -95,7 +91,7 @@ namespace Kingdee.BOS.IBPM.PlugIn.InfoCenter
         {
             if (this.dicBillPageId.ContainsKey(targetKey))
                 return;
-            DynamicFormShowParameter formShowParameter = isListForm ? (DynamicFormShowParameter)new ListShowParameter() : new DynamicFormShowParameter();
+            DynamicFormShowParameter formShowParameter = isListForm ? new ListShowParameter() : new DynamicFormShowParameter();
             formShowParameter.FormId = formId;
             formShowParameter.PageId = Guid.NewGuid().ToString();
             formShowParameter.OpenStyle.TagetKey = targetKey;
@@ -106,7 +102,7 @@ namespace Kingdee.BOS.IBPM.PlugIn.InfoCenter
                 foreach (string key in dicParam.Keys)
                     formShowParameter.CustomParams.Add(key, dicParam[key]);
             }
-            this.View.ShowForm((FormShowParameter)formShowParameter);
+            this.View.ShowForm(formShowParameter);
         }
     }
 }
