@@ -27,10 +27,10 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
         {
             string jsonParam = KDObjectConverter.DeserializeObject<string>(e.Paramter.GetCustomParameter("inputData").ToString());
 
-            string[] temp = jsonParam.Split('#');
+            string[] inputParts = jsonParam.Split('#');
 
-            this._formId = temp[0];
-            this._elementData = temp[1];
+            this._formId = inputParts[0];
+            this._elementData = inputParts[1];
         }
 
         public override void AfterBindData(EventArgs e)
@@ -51,31 +51,31 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
                 return;
             }
 
-            LocaleValue FormTitle = metadata.BusinessInfo.GetForm().Name;
+            LocaleValue formTitle = metadata.BusinessInfo.GetForm().Name;
             if (StringUtils.EqualsIgnoreCase(this._formId, "IBPM_D_Flow")) {
-                ShowFormDesigner(FormTitle);
+                ShowFormDesigner(formTitle);
             }
             else if (StringUtils.EqualsIgnoreCase(this._formId, "IBPM_D_Line")) {
-                ShowFormDesigner(FormTitle);
+                ShowFormDesigner(formTitle);
             }
             else if (StringUtils.EqualsIgnoreCase(this._formId, "IBPM_D_ServiceNode")) {
-                ShowFormDesigner(FormTitle);
+                ShowFormDesigner(formTitle);
             }
             else if (StringUtils.EqualsIgnoreCase(this._formId, "IBPM_D_HandlerNode")) {
-                ShowFormDesigner(FormTitle);
+                ShowFormDesigner(formTitle);
             }
         }
 
         /// <summary>
         /// 显示下级窗口
         /// </summary>
-        /// <param name="FormTitle"></param>
-        private void ShowFormDesigner(LocaleValue FormTitle)
+        /// <param name="formTitle"></param>
+        private void ShowFormDesigner(LocaleValue formTitle)
         {
-            View.SetFormTitle(FormTitle);
-            DynamicFormShowParameter pamsgfrm = CreateDynamicFormShowParameter(this._formId);
-            pamsgfrm.Caption = (string)FormTitle;
-            this.View.ShowForm(pamsgfrm, delegate (FormResult r)
+            View.SetFormTitle(formTitle);
+            DynamicFormShowParameter showParameter = CreateDynamicFormShowParameter(this._formId);
+            showParameter.Caption = (string)formTitle;
+            this.View.ShowForm(showParameter, delegate (FormResult r)
             {
                 if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(r.ReturnData))
                 {

@@ -44,12 +44,12 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
         {
             ElementInfo.DisplayName = this.Model.GetValue("FDisplayName") as LocaleValue;
             ElementInfo.Description = this.Model.GetValue("FDescription") as LocaleValue;
-            DynamicObject confition = this.Model.GetValue("FConditionId") as DynamicObject;
-            if (confition == null)
+            DynamicObject condition = this.Model.GetValue("FConditionId") as DynamicObject;
+            if (condition == null)
             {
                 throw new KDBusinessException("?????????", "请选择条件");
             }
-            ElementInfo.ConditionId = ObjectUtils.Object2String(confition[0]);
+            ElementInfo.ConditionId = ObjectUtils.Object2String(condition[0]);
             ElementInfo.TransitionCondition = ConditionExpressUtils.GetRuleExpression(this.View, _conditionPageId);
             return true;
         }

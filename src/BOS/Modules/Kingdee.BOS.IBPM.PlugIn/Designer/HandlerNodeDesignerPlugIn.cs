@@ -27,7 +27,7 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
 
 		protected string _actionDesignerPageId;
 
-		private string _paricipantPageId;
+		private string _participantPageId;
 
 		public override void BeforeSetItemValueByNumber(BeforeSetItemValueByNumberArgs e)
 		{
@@ -50,9 +50,9 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
 
 		protected override void SetValue()
 		{
-			this.View.Model.SetValue("FActivityId", ((NodeElement)this.ElementInfo).NodeId);
-			this.View.Model.SetValue("FDisplayName", ((NodeElement)this.ElementInfo).DisplayName);
-			this.View.Model.SetValue("FDescription", ((NodeElement)this.ElementInfo).Description);
+			this.View.Model.SetValue("FActivityId", this.ElementInfo.NodeId);
+			this.View.Model.SetValue("FDisplayName", this.ElementInfo.DisplayName);
+			this.View.Model.SetValue("FDescription", this.ElementInfo.Description);
 			if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(this.ElementInfo.ActionId))
 			{
 				this.View.Model.SetValue("FActionId", this.ElementInfo.ActionId);
@@ -61,18 +61,18 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
 
 		protected override bool GetValue()
 		{
-			((NodeElement)this.ElementInfo).DisplayName = (LocaleValue)this.Model.GetValue("FDisplayName");
-			((NodeElement)this.ElementInfo).Description = (LocaleValue)this.Model.GetValue("FDescription");
-			DynamicObject dynamicObject = this.Model.GetValue("FActionId") as DynamicObject;
-			if (dynamicObject == null)
+			this.ElementInfo.DisplayName = (LocaleValue)this.Model.GetValue("FDisplayName");
+			this.ElementInfo.Description = (LocaleValue)this.Model.GetValue("FDescription");
+			DynamicObject action = this.Model.GetValue("FActionId") as DynamicObject;
+			if (action == null)
 			{
 				throw new KDBusinessException("?????????", "请设置动作");
 			}
-			this.ElementInfo.ActionId = ObjectUtils.Object2String(dynamicObject[0]);
-			IDynamicFormView dynamicFormView = ObjectUtils.IsNullOrEmptyOrWhiteSpace(this._paricipantPageId) ? null : this.View.GetView(this._paricipantPageId);
-			if (dynamicFormView != null)
+			this.ElementInfo.ActionId = ObjectUtils.Object2String(action[0]);
+			IDynamicFormView participantView = ObjectUtils.IsNullOrEmptyOrWhiteSpace(this._participantPageId) ? null : this.View.GetView(this._participantPageId);
+			if (participantView != null)
 			{
-				((IDynamicFormViewService)dynamicFormView).CustomEvents(this.View.PageId, "Save", "");
+				((IDynamicFormViewService)participantView).CustomEvents(this.View.PageId, "Save", "");
 				this.ElementInfo.Receivers = this.GetMembers();
 			}
 			return true;
@@ -114,7 +114,7 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
 				PageId = this._actionDesignerPageId
 			};
 			dynamicFormShowParameter.OpenStyle.ShowType = ShowType.InCurrentForm;
-			dynamicFormShowParameter.OpenStyle.TagetKey = "FActionPanel";
+			dynamicFormShowParameter.OpenStyle.TagetKey = CONST_FActionPanel;
 			dynamicFormShowParameter.CustomParams.Add("IBPM_ActionConfig", this.ElementInfo.ActionConfig);
 			this.View.ShowForm(dynamicFormShowParameter, delegate (FormResult r)
 			{
@@ -146,7 +146,7 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
 				OpenStyle = 
 				{
 					ShowType = ShowType.InCurrentForm,
-					TagetKey = "FActionPanel"
+					TagetKey = CONST_FActionPanel
 				}
 			};
 		}
@@ -170,8 +170,8 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
 				string primaryKeyValue = ((listSelectedRowCollection != null && listSelectedRowCollection.FirstOrDefault<ListSelectedRow>() != null) ? listSelectedRowCollection.FirstOrDefault<ListSelectedRow>().PrimaryKeyValue : string.Empty);
 				if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(primaryKeyValue))
 				{
-					ActionModel actionModel2 = ActionServiceHelper.GetActionModel(this.Context, primaryKeyValue);
-					this.OpenActionForm(actionModel2);
+					ActionModel selectedAction = ActionServiceHelper.GetActionModel(this.Context, primaryKeyValue);
+					this.OpenActionForm(selectedAction);
 					return;
 				}
 				this.View.SetClientDialogResult(MessageBoxResult.Cancel);
@@ -236,19 +236,19 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
 				OpenStyle = 
 				{
 					ShowType = ShowType.InCurrentForm,
-					TagetKey = "FActionPanel"
+					TagetKey = CONST_FActionPanel
 				}
 			};
 		}
 
 		private void ShowFormParticipantDesigner()
 		{
-			this.View.Session["IBPM_SessionName_Members"] = this.ElementInfo.Receivers;
-			this._paricipantPageId = Guid.NewGuid().ToString();
+			this.View.Session[SessionName_Members] = this.ElementInfo.Receivers;
+			this._participantPageId = Guid.NewGuid().ToString();
 			DynamicFormShowParameter dynamicFormShowParameter = new DynamicFormShowParameter();
 			dynamicFormShowParameter.CustomParams.Add("IBPM_ActionConfig", this.ElementInfo.ActionConfig);
 			dynamicFormShowParameter.FormId = "IBPM_D_Participant";
-			dynamicFormShowParameter.PageId = this._paricipantPageId;
+			dynamicFormShowParameter.PageId = this._participantPageId;
 			dynamicFormShowParameter.OpenStyle.ShowType = ShowType.InCurrentForm;
 			dynamicFormShowParameter.OpenStyle.TagetKey = "FTabParticipant";
 			this.View.ShowForm(dynamicFormShowParameter);
@@ -256,11 +256,11 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
 
 		private List<IMember> GetMembers()
 		{
-			object obj = null;
-			this.View.Session.TryGetValue("IBPM_SessionName_Members", out obj);
-			this.View.Session["IBPM_SessionName_Members"] = null;
-			this.View.Session.Remove("IBPM_SessionName_Members");
-			return obj as List<IMember>;
+			object members = null;
+			this.View.Session.TryGetValue(SessionName_Members, out members);
+			this.View.Session[SessionName_Members] = null;
+			this.View.Session.Remove(SessionName_Members);
+			return members as List<IMember>;
 		}
 	}
 }

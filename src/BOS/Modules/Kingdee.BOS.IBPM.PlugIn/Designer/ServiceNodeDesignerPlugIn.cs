@@ -43,9 +43,9 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
 
 		protected override void SetValue()
 		{
-			this.View.Model.SetValue("FActivityId", ((NodeElement)this.ElementInfo).NodeId);
-			this.View.Model.SetValue("FDisplayName", ((NodeElement)this.ElementInfo).DisplayName);
-			this.View.Model.SetValue("FDescription", ((NodeElement)this.ElementInfo).Description);
+			this.View.Model.SetValue("FActivityId", this.ElementInfo.NodeId);
+			this.View.Model.SetValue("FDisplayName", this.ElementInfo.DisplayName);
+			this.View.Model.SetValue("FDescription", this.ElementInfo.Description);
 			if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(this.ElementInfo.ActionId))
 			{
 				this.View.Model.SetValue("FActionId", this.ElementInfo.ActionId);
@@ -54,14 +54,14 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
 
 		protected override bool GetValue()
 		{
-			((NodeElement)this.ElementInfo).DisplayName = (LocaleValue)this.Model.GetValue("FDisplayName");
-			((NodeElement)this.ElementInfo).Description = (LocaleValue)this.Model.GetValue("FDescription");
-			DynamicObject dynamicObject = this.Model.GetValue("FActionId") as DynamicObject;
-			if (dynamicObject == null)
+			this.ElementInfo.DisplayName = (LocaleValue)this.Model.GetValue("FDisplayName");
+			this.ElementInfo.Description = (LocaleValue)this.Model.GetValue("FDescription");
+			DynamicObject action = this.Model.GetValue("FActionId") as DynamicObject;
+			if (action == null)
 			{
 				throw new KDBusinessException("?????????", "请设置动作");
 			}
-			this.ElementInfo.ActionId = ObjectUtils.Object2String(dynamicObject[0]);
+			this.ElementInfo.ActionId = ObjectUtils.Object2String(action[0]);
 			return true;
 		}
 
@@ -101,7 +101,7 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
 				PageId = this._actionDesignerPageId
 			};
 			dynamicFormShowParameter.OpenStyle.ShowType = ShowType.InCurrentForm;
-			dynamicFormShowParameter.OpenStyle.TagetKey = "FActionPanel";
+			dynamicFormShowParameter.OpenStyle.TagetKey = CONST_FActionPanel;
 			dynamicFormShowParameter.CustomParams.Add("IBPM_ActionConfig", this.ElementInfo.ActionConfig);
 			this.View.ShowForm(dynamicFormShowParameter, delegate (FormResult r)
 			{
@@ -133,7 +133,7 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
 				OpenStyle = 
 				{
 					ShowType = ShowType.InCurrentForm,
-					TagetKey = "FActionPanel"
+					TagetKey = CONST_FActionPanel
 				}
 			};
 		}
@@ -157,8 +157,8 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
 				string primaryKeyValue = ((listSelectedRowCollection != null && listSelectedRowCollection.FirstOrDefault<ListSelectedRow>() != null) ? listSelectedRowCollection.FirstOrDefault<ListSelectedRow>().PrimaryKeyValue : string.Empty);
 				if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(primaryKeyValue))
 				{
-					ActionModel actionModel2 = ActionServiceHelper.GetActionModel(this.Context, primaryKeyValue);
-					this.OpenActionForm(actionModel2);
+					ActionModel selectedAction = ActionServiceHelper.GetActionModel(this.Context, primaryKeyValue);
+					this.OpenActionForm(selectedAction);
 					return;
 				}
 				this.View.SetClientDialogResult(MessageBoxResult.Cancel);
@@ -223,7 +223,7 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
 				OpenStyle = 
 				{
 					ShowType = ShowType.InCurrentForm,
-					TagetKey = "FActionPanel"
+					TagetKey = CONST_FActionPanel
 				}
 			};
 		}
