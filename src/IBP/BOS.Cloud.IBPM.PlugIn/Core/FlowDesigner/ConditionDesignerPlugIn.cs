@@ -39,7 +39,7 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
         private object _logicData;
         private ListFilterModel _listFilterModel;
         private FilterMetaData _filterMetaData;
-        List<string> _expendNodeIds = new List<string>();
+        List<string> _expandNodeIds = new List<string>();
         List<string> _allExpressionItem = new List<string>();
         Dictionary<string, string> _dctFuncDesc = new Dictionary<string, string>();
         private static Dictionary<string, string> _dicLabelRemarks = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
@@ -116,27 +116,27 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
 
             if (sysNode.children.Count > 0)
             {
-                _expendNodeIds.Add(sysNode.id);
+                _expandNodeIds.Add(sysNode.id);
                 treeNode.children.Add(sysNode);
             }
             if (processNode.children.Count > 0)
             {
-                _expendNodeIds.Add(processNode.id);
+                _expandNodeIds.Add(processNode.id);
                 treeNode.children.Add(processNode);
             }
             if (billFieldNode.children.Count > 0)
             {
-                _expendNodeIds.Add(billFieldNode.id);
+                _expandNodeIds.Add(billFieldNode.id);
                 treeNode.children.Add(billFieldNode);
             }
             if (actNode.children.Count > 0)
             {
-                _expendNodeIds.Add(actNode.id);
+                _expandNodeIds.Add(actNode.id);
                 treeNode.children.Add(actNode);
             }
             if (funNode.children.Count > 0)
             {
-                _expendNodeIds.Add(funNode.id);
+                _expandNodeIds.Add(funNode.id);
                 treeNode.children.Add(funNode);
             }
             return treeNode;
@@ -173,7 +173,7 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
                         List<Field> bdFieldList = bdForm.BusinessInfo.GetFieldList();
 
                         //基础资料用于显示的字段列表.
-                        List<RefPropertyElement> dispalys = baseField.RefPropertyKeys;
+                        List<RefPropertyElement> displays = baseField.RefPropertyKeys;
 
                         var displayName = baseField.SrcDisplayFieldName;
                         if (displayName != null)
@@ -192,18 +192,18 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
                             _allExpressionItem.Add($"{baseField.Key}.{findName}");
                         }
 
-                        foreach (var refPropertyKey in dispalys)
+                        foreach (var refPropertyKey in displays)
                         {
-                            Field dispaly = bdFieldList.FirstOrDefault(n => n.Key == refPropertyKey.Key);
-                            if (dispaly != null)
+                            Field display = bdFieldList.FirstOrDefault(n => n.Key == refPropertyKey.Key);
+                            if (display != null)
                             {
-                                if (isStandardVer && dispaly is OrgField)
+                                if (isStandardVer && display is OrgField)
                                     continue;
-                                if (dispaly.Key != displayName && dispaly.Key != findName)
+                                if (display.Key != displayName && display.Key != findName)
                                 {
-                                    TreeNode dispalyNode = new TreeNode() { id = $"{baseField.Key}.{dispaly.Key}", text = dispaly.Name[this.View.Context.UserLocale.LCID] };
-                                    fieldNode.children.Add(dispalyNode);
-                                    _allExpressionItem.Add($"{baseField.Key}.{dispaly.Key}");
+                                    TreeNode displayNode = new TreeNode() { id = $"{baseField.Key}.{display.Key}", text = display.Name[this.View.Context.UserLocale.LCID] };
+                                    fieldNode.children.Add(displayNode);
+                                    _allExpressionItem.Add($"{baseField.Key}.{display.Key}");
                                 }
                             }
                         }
@@ -317,10 +317,10 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
             }
 
             //做个筛选
-            var available_compareTypes = (JSONArray)_compareTypes;
-            var filter_compareTypes = available_compareTypes.Where((t) => canUseCompareTypes.Contains(((Dictionary<string, object>)t)["Name"].ToString()));
+            var availableCompareTypes = (JSONArray)_compareTypes;
+            var filterCompareTypes = availableCompareTypes.Where((t) => canUseCompareTypes.Contains(((Dictionary<string, object>)t)["Name"].ToString()));
 
-            filterGrid.SetCompareTypes(filter_compareTypes);
+            filterGrid.SetCompareTypes(filterCompareTypes);
             filterGrid.SetLogicData(_logicData);
             filterGrid.SetCustomPropertyValue("AllowAutoList", true);
         }
@@ -422,7 +422,7 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
             var entrys = listFilterModel.BusinessInfo.Entrys.Where((Entity o) => o is SubHeadEntity).ToList();
             foreach (var entry in entrys)
             {
-                filterFields.AddRange((IEnumerable<object>)listFilterModel.FilterObject.GetFilterFieldListByEntityKey(entry.Key));
+                filterFields.AddRange(listFilterModel.FilterObject.GetFilterFieldListByEntityKey(entry.Key));
                 entityKeys += entry.Key + ",";
             }
 
@@ -431,14 +431,14 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
             bool isStandardVer = this.Context.IsStandardEdition();
             {
                 List<object> validFields = filterFields.Where((t) => SupportField(listFilterModel, t, isStandardVer)).ToList();
-                validFilterFields.AddRange((IEnumerable<object>)validFields);
+                validFilterFields.AddRange(validFields);
                 var exceptFields = GetExceptFieldName(validFilterFields, listFilterModel.FilterObject.AllFilterFieldList.FirstOrDefault());
                 exceptFields.ForEach((FilterField m) =>
                 {
                     _listFilterModel.FilterObject.AddField(m);
                 });
 
-                validFilterFields.AddRange((IEnumerable<object>)exceptFields.ConvertAll<JSONObject>((FilterField m) => m.GetJSONObject()));
+                validFilterFields.AddRange(exceptFields.ConvertAll<JSONObject>((FilterField m) => m.GetJSONObject()));
                 _listFilterModel.FilterObject.SetSelectEntity(entityKeys);
 
                 var filterGrid = View.GetControl<FilterGrid>(CommonFilterConst.ControlKey_FilterGrid);
@@ -472,8 +472,8 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
                 return exceptFields;
 
             var allFields = filterRows.Select(m => ObjectUtils.Object2String((m as Dictionary<string, object>)["FieldName"])).ToList();
-            var kv_fields = validFields.Select(m => ObjectUtils.Object2String((m as JSONObject)["FieldName"])).ToList();
-            var exceptFieldNames = allFields.Except(kv_fields, StringComparer.OrdinalIgnoreCase).ToList();
+            var validFieldNames = validFields.Select(m => ObjectUtils.Object2String((m as JSONObject)["FieldName"])).ToList();
+            var exceptFieldNames = allFields.Except(validFieldNames, StringComparer.OrdinalIgnoreCase).ToList();
 
             string propertyNotExist = ResManager.LoadKDString("(字段不存在)", "002406030033560");
 
@@ -499,7 +499,7 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
 
         private static bool SupportField(ListFilterModel listFilterModel, object t, bool isStandardVer)
         {
-            var fieldName = ((Dictionary<string, object>)((JSONObject)t))["FieldName"].ToString();
+            var fieldName = ((JSONObject)t)["FieldName"].ToString();
             Field field = listFilterModel.BillBusinessInfo.GetField(fieldName);
 
             if (field is CheckBoxField)
@@ -518,12 +518,12 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
         {
             if (StringUtils.EqualsIgnoreCase(e.Key, "FFilterGrid"))
             {
-                string filterContext = e.Value != null ? e.Value.ToString() : "";
+                string filterSetting = e.Value != null ? e.Value.ToString() : "";
 
                 string filterSql;
                 try
                 {
-                    filterSql = this.GetFilterSQL(filterContext);
+                    filterSql = this.GetFilterSQL(filterSetting);
 
                     this.View.Session["FILTERSQL_ERRORMSG"] = null;
 
@@ -536,7 +536,7 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
 
                 //更新过滤条件和过滤表达式数据
                 Model.BeginIniti();
-                this.Model.SetValue("FFilterExpression", filterContext);
+                this.Model.SetValue("FFilterExpression", filterSetting);
                 this.Model.SetValue("FFilterSQL", filterSql);
                 Model.EndIniti();
             }
@@ -550,7 +550,7 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
             this._treeview.SetRootNode(this.GetExpressionTreeData());
             this._treeview.SetRootVisible(false);
 
-            _expendNodeIds.ForEach((string n) => _treeview.InvokeControlMethod("ExpandNode", n));
+            _expandNodeIds.ForEach((string n) => _treeview.InvokeControlMethod("ExpandNode", n));
 
             List<string> checkedId = new List<string>();
             foreach (var v in _allExpressionItem)
@@ -622,7 +622,7 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
             this.View.OpenParameter.SetCustomParameter("FilterCount", filterObject.FilterRows.Count);
 
             //获取SQLString
-            var filterSql = filterObject.GetFilterSQLString(this.Context, new DateTime?(TimeServiceHelper.GetSystemDateTime(this.Context)));
+            var filterSql = filterObject.GetFilterSQLString(this.Context, TimeServiceHelper.GetSystemDateTime(this.Context));
 
             filterObject.FilterRows = lstAllFilterRow;
 

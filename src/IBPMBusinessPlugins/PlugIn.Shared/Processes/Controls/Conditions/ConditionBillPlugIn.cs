@@ -231,10 +231,10 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
             this._listFilterModel = FillFilterGridData(formId, filterExpression);
             var treeview = View.GetControl<TreeView>("FSourceTree");
             var allExpressionItem = new List<string>();
-            var expendNodeIds = new List<string>();
-            treeview.SetRootNode(GetExpressionTreeData(formId, allExpressionItem, expendNodeIds));
+            var expandNodeIds = new List<string>();
+            treeview.SetRootNode(GetExpressionTreeData(formId, allExpressionItem, expandNodeIds));
             treeview.SetRootVisible(false);
-            expendNodeIds.ForEach(nodeId =>
+            expandNodeIds.ForEach(nodeId =>
             {
                 treeview.InvokeControlMethod("ExpandNode", nodeId);
             });
@@ -375,17 +375,17 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
             {
                 return result;
             }
-            var filterExString = JSONArray.Parse(filterExpression);
-            if (ListUtils.IsEmpty(filterExString))
+            var filterRows = JSONArray.Parse(filterExpression);
+            if (ListUtils.IsEmpty(filterRows))
             {
                 return result;
             }
             // 获取历史条件字段
-            List<string> rowFieldNames = filterExString.Select(m => ObjectUtils.Object2String((m as Dictionary<string, object>)["FieldName"])).ToList();
+            List<string> rowFieldNames = filterRows.Select(m => ObjectUtils.Object2String((m as Dictionary<string, object>)["FieldName"])).ToList();
             // 当前显示的字段
-            List<string> validFieldNamesString = validFields.Select(m => ObjectUtils.Object2String(((JSONObject)m)["FieldName"])).ToList();
+            List<string> validFieldNames = validFields.Select(m => ObjectUtils.Object2String(((JSONObject)m)["FieldName"])).ToList();
             // 获取不在当前显示字段的交集
-            var exceptFieldNames = rowFieldNames.Except(validFieldNamesString, StringComparer.OrdinalIgnoreCase).ToList();
+            var exceptFieldNames = rowFieldNames.Except(validFieldNames, StringComparer.OrdinalIgnoreCase).ToList();
             string msgnotExist = ResManager.LoadKDString("(字段不存在)", "002406030033560", SubSystemType.BOS);
             foreach (var fieldName in exceptFieldNames)
             {
@@ -424,14 +424,14 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
             return true;
         }
 
-        private TreeNode GetExpressionTreeData(string formId, List<string> allExpressionItem, List<string> expendNodeIds)
+        private TreeNode GetExpressionTreeData(string formId, List<string> allExpressionItem, List<string> expandNodeIds)
         {
-            TreeNode freedomTree = new TreeNode();
-            var rootNode1 = new TreeNode { id = "System", text = ResManager.LoadKDString("系统变量", "002406030017401", SubSystemType.BOS) };
-            var rootNode2 = new TreeNode { id = "Process", text = ResManager.LoadKDString("流程变量", "002406030017347", SubSystemType.BOS) };
-            var rootNode3 = new TreeNode { id = "Bill", text = ResManager.LoadKDString("单据字段", "002406030017404", SubSystemType.BOS) };
-            var rootNode4 = new TreeNode { id = "Activity", text = ResManager.LoadKDString("节点变量", "002406030017545", SubSystemType.BOS) };
-            var rootNode5 = new TreeNode { id = "Function", text = ResManager.LoadKDString("函数", "00222901030035368", SubSystemType.BOS) };
+            TreeNode rootNode = new TreeNode();
+            var systemNode = new TreeNode { id = "System", text = ResManager.LoadKDString("系统变量", "002406030017401", SubSystemType.BOS) };
+            var processNode = new TreeNode { id = "Process", text = ResManager.LoadKDString("流程变量", "002406030017347", SubSystemType.BOS) };
+            var billNode = new TreeNode { id = "Bill", text = ResManager.LoadKDString("单据字段", "002406030017404", SubSystemType.BOS) };
+            var activityNode = new TreeNode { id = "Activity", text = ResManager.LoadKDString("节点变量", "002406030017545", SubSystemType.BOS) };
+            var functionNode = new TreeNode { id = "Function", text = ResManager.LoadKDString("函数", "00222901030035368", SubSystemType.BOS) };
             foreach (object[] row in _treeDataSource)
             {
                 string id = ObjectUtils.Object2String(row[1]);
@@ -442,52 +442,52 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
                 switch (opType)
                 {
                     case "System":
-                        rootNode1.children.Add(treeNode);
+                        systemNode.children.Add(treeNode);
                         _dctFuncDesc[id] = text;
                         break;
                     case "Process":
-                        rootNode2.children.Add(treeNode);
+                        processNode.children.Add(treeNode);
                         _dctFuncDesc[id] = text;
                         break;
                     case "Activity":
-                        rootNode4.children.Add(treeNode);
+                        activityNode.children.Add(treeNode);
                         _dctFuncDesc[id] = text;
                         break;
                     case "Function":
-                        rootNode5.children.Add(treeNode);
+                        functionNode.children.Add(treeNode);
                         _dctFuncDesc[id.ToUpper()] = text;
                         break;
                 }
             }
-            GetBillFieldList(formId, allExpressionItem, rootNode3);
+            GetBillFieldList(formId, allExpressionItem, billNode);
 
-            if (rootNode1.children.Count > 0)
+            if (systemNode.children.Count > 0)
             {
-                expendNodeIds.Add(rootNode1.id);
-                freedomTree.children.Add(rootNode1);
+                expandNodeIds.Add(systemNode.id);
+                rootNode.children.Add(systemNode);
             }
-            if (rootNode2.children.Count > 0)
+            if (processNode.children.Count > 0)
             {
-                expendNodeIds.Add(rootNode2.id);
-                freedomTree.children.Add(rootNode2);
+                expandNodeIds.Add(processNode.id);
+                rootNode.children.Add(processNode);
             }
-            if (rootNode3.children.Count > 0)
+            if (billNode.children.Count > 0)
             {
-                expendNodeIds.Add(rootNode3.id);
-                freedomTree.children.Add(rootNode3);
+                expandNodeIds.Add(billNode.id);
+                rootNode.children.Add(billNode);
             }
-            if (rootNode4.children.Count > 0)
+            if (activityNode.children.Count > 0)
             {
-                expendNodeIds.Add(rootNode4.id);
-                freedomTree.children.Add(rootNode4);
+                expandNodeIds.Add(activityNode.id);
+                rootNode.children.Add(activityNode);
             }
-            if (rootNode5.children.Count > 0)
+            if (functionNode.children.Count > 0)
             {
-                expendNodeIds.Add(rootNode5.id);
-                freedomTree.children.Add(rootNode5);
+                expandNodeIds.Add(functionNode.id);
+                rootNode.children.Add(functionNode);
             }
 
-            return freedomTree;
+            return rootNode;
         }
 
         private void GetBillFieldList(string formId, List<string> allExpressionItem, TreeNode billFieldNode)
@@ -500,7 +500,7 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
             for (int i = 0; i < billEntityList.Count; i++)
             {
                 Entity billEntity = billEntityList[i];
-                if (billEntity.EntityType != 0)
+                if (billEntity.EntityType != EntityType.Entity)
                 {
                     continue;
                 }
@@ -543,12 +543,12 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
                         if (srcDisplayFieldName != null)
                         {
                             //基础资料名称
-                            var refSuNode = new TreeNode
+                            var refNameNode = new TreeNode
                             {
                                 id = baseDataField.Key + "." + srcDisplayFieldName,
                                 text = ResManager.LoadKDString("名称", "002406030017410", SubSystemType.BOS)
                             };
-                            fieldNode.children.Add(refSuNode);
+                            fieldNode.children.Add(refNameNode);
                             allExpressionItem.Add(baseDataField.Key + "." + srcDisplayFieldName);
                         }
 
@@ -556,37 +556,37 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
                         if (srcFindFieldName != null)
                         {
                             //基础资料编码
-                            var refSfNode = new TreeNode()
+                            var refNumberNode = new TreeNode()
                             {
                                 id = baseDataField.Key + "." + srcFindFieldName,
                                 text = ResManager.LoadKDString("编码", "002406030017413", SubSystemType.BOS),
                             };
-                            fieldNode.children.Add(refSfNode);
+                            fieldNode.children.Add(refNumberNode);
                             allExpressionItem.Add(baseDataField.Key + "." + srcFindFieldName);
                         }
 
                         foreach (var refPropertyKey in refPropertyKeys)
                         {
-                            var subbillfield = subBillFieldList.FirstOrDefault(n => n.Key == refPropertyKey.Key);
-                            if (subbillfield == null)
+                            var subBillField = subBillFieldList.FirstOrDefault(n => n.Key == refPropertyKey.Key);
+                            if (subBillField == null)
                             {
                                 continue;
                             }
-                            if (isStandardVer && subbillfield is OrgField)
+                            if (isStandardVer && subBillField is OrgField)
                             {
                                 continue;
                             }
-                            if (subbillfield.Key == srcDisplayFieldName || subbillfield.Key == srcFindFieldName)
+                            if (subBillField.Key == srcDisplayFieldName || subBillField.Key == srcFindFieldName)
                             {
                                 continue;
                             }
                             TreeNode subBillTreeNode = new TreeNode()
                             {
-                                id = baseDataField.Key + "." + subbillfield.Key,
-                                text = subbillfield.Name[this.View.Context.UserLocale.LCID]
+                                id = baseDataField.Key + "." + subBillField.Key,
+                                text = subBillField.Name[this.View.Context.UserLocale.LCID]
                             };
                             fieldNode.children.Add(subBillTreeNode);
-                            allExpressionItem.Add(baseDataField.Key + "." + subbillfield.Key);
+                            allExpressionItem.Add(baseDataField.Key + "." + subBillField.Key);
                         }
                     }
                     billFieldNode.children.Add(fieldNode);
