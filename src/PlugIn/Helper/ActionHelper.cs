@@ -47,30 +47,30 @@ namespace Kingdee.BOS.IBPM.PlugIn.Helper
             foreach (var dr in doc)
             {
                 String entryId = dr["FENTRYID"].ToString();
-                Int64 completeId = ObjectUtils.Object2Int64(dr["FCONDITIONID"], 0);
-                Int64 conditionId = ObjectUtils.Object2Int64(dr["FCOMPLETECONDITION"], 0);
+                Int64 conditionId = ObjectUtils.Object2Int64(dr["FCONDITIONID"], 0);
+                Int64 completeConditionId = ObjectUtils.Object2Int64(dr["FCOMPLETECONDITION"], 0);
                 var condType = dr["FCONDITIONTYPE"].ToString();
                 if (condType != "IBPM_Condition")
                 {
                     continue;
                 }
-                if (completeId <=0 || conditionId <= 0)
+                if (conditionId <=0 || completeConditionId <= 0)
                 {
-                    if (completeId == 0)
-                    {
-                        var conditionObj = CreateCondition(plugin.Context, formId, pk);
-                        completeId = ObjectUtils.Object2Int64(conditionObj["Id"], 0);
-                    }
                     if (conditionId == 0)
                     {
                         var conditionObj = CreateCondition(plugin.Context, formId, pk);
                         conditionId = ObjectUtils.Object2Int64(conditionObj["Id"], 0);
                     }
+                    if (completeConditionId == 0)
+                    {
+                        var conditionObj = CreateCondition(plugin.Context, formId, pk);
+                        completeConditionId = ObjectUtils.Object2Int64(conditionObj["Id"], 0);
+                    }
                     strTmpSql = "update T_IBPM_ACTIONENTRY set FCONDITIONID = @FCONDITIONID, FCOMPLETECONDITION = @FCOMPLETECONDITION where FENTRYID = @FENTRYID";
                     DBServiceHelper.Execute(plugin.Context, strTmpSql, new List<SqlParam>()
                     {
-                        new SqlParam("@FCONDITIONID", KDDbType.String, completeId),
-                        new SqlParam("@FCOMPLETECONDITION", KDDbType.String, conditionId),
+                        new SqlParam("@FCONDITIONID", KDDbType.String, conditionId),
+                        new SqlParam("@FCOMPLETECONDITION", KDDbType.String, completeConditionId),
                         new SqlParam("@FENTRYID", KDDbType.String, entryId)
                     });
                 }
@@ -87,8 +87,8 @@ namespace Kingdee.BOS.IBPM.PlugIn.Helper
         /// <exception cref="KDException"></exception>
         public static DynamicObject CreateCondition(Context ctx, Object targetFormId, String pk = "")
         {
-            string entryKey = "IBPM_Condition";
-            Kingdee.BOS.Core.Metadata.FormMetadata meta = (Kingdee.BOS.Core.Metadata.FormMetadata)Kingdee.BOS.ServiceHelper.MetaDataServiceHelper.Load(ctx, entryKey);
+            string conditionFormId = "IBPM_Condition";
+            Kingdee.BOS.Core.Metadata.FormMetadata meta = (Kingdee.BOS.Core.Metadata.FormMetadata)Kingdee.BOS.ServiceHelper.MetaDataServiceHelper.Load(ctx, conditionFormId);
 
             FormServiceProvider provider = new FormServiceProvider();
             provider.Add(typeof(Kingdee.BOS.Core.DynamicForm.IDefaultValueCalculator), new DefaultValueCalculator());
