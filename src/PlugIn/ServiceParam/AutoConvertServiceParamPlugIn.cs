@@ -46,7 +46,7 @@ namespace Kingdee.BOS.IBPM.PlugIn.ServiceParam
         /// </summary>
         private FilterGridHelper _helper;
 
-		#region Ovveride
+		#region Override
 		/// <summary>
 		/// 绑定数据前
 		/// </summary>
@@ -137,10 +137,10 @@ namespace Kingdee.BOS.IBPM.PlugIn.ServiceParam
 				this._helper.FillFilterGridData(sourceFormId, ObjectUtils.Object2String(this.View.Model.GetValue("FFilterExpression")));
 			}
 
-			DynamicObject TargetForm = this.View.Model.GetValue("FTargetFormId") as DynamicObject;
-			if (TargetForm != null)
+			DynamicObject targetForm = this.View.Model.GetValue("FTargetFormId") as DynamicObject;
+			if (targetForm != null)
 			{
-				targetFormId = TargetForm["Id"].ToString();
+				targetFormId = targetForm["Id"].ToString();
 			}
 
 			// 源单、目标单必须同时存在
@@ -517,7 +517,7 @@ namespace Kingdee.BOS.IBPM.PlugIn.ServiceParam
 		/// <returns></returns>
 		private static bool SupportField(BusinessInfo bizInfo, object t, bool isStandardVer)
 		{
-			string fieldKey = ((Dictionary<string, object>)(JSONObject)t)["FieldName"].ToString();
+			string fieldKey = ((JSONObject)t)["FieldName"].ToString();
 			Field field = bizInfo.GetField(fieldKey);
 			if (field is CheckBoxField)
 			{
@@ -599,8 +599,8 @@ namespace Kingdee.BOS.IBPM.PlugIn.ServiceParam
 					EntityAppearance entity = null;
 					if (selectField.EntityTable is SplitEntityTable)
 					{
-						string entity_key = ((SplitEntityTable)selectField.EntityTable).EntityTable.Key;
-						entity = layoutInfo.GetEntityAppearance(entity_key);
+						string entityKey = ((SplitEntityTable)selectField.EntityTable).EntityTable.Key;
+						entity = layoutInfo.GetEntityAppearance(entityKey);
 					}
 					else
 					{
@@ -609,9 +609,9 @@ namespace Kingdee.BOS.IBPM.PlugIn.ServiceParam
 
 					if (entity != null) {
                         // 实体名称与字段名称组合而成
-                        LocaleValue localeValue1 = entity.Caption.Clone() as LocaleValue;
-						localeValue1.Merger(selectField.Caption, ".", true);
-						localeValue = localeValue1;
+                        LocaleValue entityFieldCaption = entity.Caption.Clone() as LocaleValue;
+						entityFieldCaption.Merger(selectField.Caption, ".", true);
+						localeValue = entityFieldCaption;
 					}
 					#endregion
 				}

@@ -95,15 +95,15 @@ namespace Kingdee.BOS.IBPM.PlugIn.ServiceParam
             this.Model.SetValue("FSuccessCode", successCode);
             this.Model.SetValue("FPluginClass", pluginClass);
 
-            JSONArray headParams;
-            jsonObj.TryGetValue<JSONArray>("HeadParams", null, out headParams);
-            this.SetParams(headParams, "FEntityHead", Tuple.Create("HeadKey", "HeadValue", "HeadTestValue"));
+            JSONArray paramsArray;
+            jsonObj.TryGetValue<JSONArray>("HeadParams", null, out paramsArray);
+            this.SetParams(paramsArray, "FEntityHead", Tuple.Create("HeadKey", "HeadValue", "HeadTestValue"));
 
-            jsonObj.TryGetValue<JSONArray>("BodyParams", null, out headParams);
-            this.SetParams(headParams, "FEntityBody", Tuple.Create("BodyKey", "BodyValue", "BodyTestValue"));
+            jsonObj.TryGetValue<JSONArray>("BodyParams", null, out paramsArray);
+            this.SetParams(paramsArray, "FEntityBody", Tuple.Create("BodyKey", "BodyValue", "BodyTestValue"));
 
-            jsonObj.TryGetValue<JSONArray>("UrlParams", null, out headParams);
-            this.SetParams(headParams, "FEntityUrlPara", Tuple.Create("UrlKey", "UrlValue", "UrlTestValue"));
+            jsonObj.TryGetValue<JSONArray>("UrlParams", null, out paramsArray);
+            this.SetParams(paramsArray, "FEntityUrlPara", Tuple.Create("UrlKey", "UrlValue", "UrlTestValue"));
         }
 
         public override void BarItemClick(BarItemClickEventArgs e)
@@ -334,8 +334,7 @@ namespace Kingdee.BOS.IBPM.PlugIn.ServiceParam
                     //如果传回来结果
                     if (result.ReturnData != null)
                     {
-                        object serviceParaObj = result.ReturnData;
-                        this.Model.SetValue("FAuthSetting", serviceParaObj);//关闭时，提交给返回赋值给基础资料
+                        this.Model.SetValue("FAuthSetting", result.ReturnData);//关闭时，提交给返回赋值给基础资料
                         return;
                     }
                 });
@@ -351,7 +350,7 @@ namespace Kingdee.BOS.IBPM.PlugIn.ServiceParam
         /// <returns></returns>
         private JSONArray GetParams(string entityKey, Tuple<string, string, string> fieldKey)
         {
-            JSONArray headParams = new JSONArray();
+            JSONArray paramsArray = new JSONArray();
 
             DynamicObjectCollection dynamicObjectCollection = this.Model.GetEntityDataObject(View.BusinessInfo.GetEntity(entityKey));
             if (!ListUtils.IsEmpty(dynamicObjectCollection))
@@ -363,15 +362,15 @@ namespace Kingdee.BOS.IBPM.PlugIn.ServiceParam
                     string paramTestValue = ObjectUtils.Object2String(m[fieldKey.Item3]);
                     if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(paramKey))
                     {
-                        JSONObject header = new JSONObject();
-                        header.Put(fieldKey.Item1, paramKey);
-                        header.Put(fieldKey.Item2, paramValue);
-                        header.Put(fieldKey.Item3, paramTestValue);
-                        headParams.Add(header);
+                        JSONObject param = new JSONObject();
+                        param.Put(fieldKey.Item1, paramKey);
+                        param.Put(fieldKey.Item2, paramValue);
+                        param.Put(fieldKey.Item3, paramTestValue);
+                        paramsArray.Add(param);
                     }
                 });
             }
-            return headParams;
+            return paramsArray;
         }
 
         /// <summary>
@@ -389,11 +388,11 @@ namespace Kingdee.BOS.IBPM.PlugIn.ServiceParam
 
             int rowIndex = 0;
             Entity entity = View.BusinessInfo.GetEntity(entityKey);
-            foreach (JSONObject header in paramsArray)
+            foreach (JSONObject param in paramsArray)
             {
-                header.TryGetValue(fieldKey.Item1, string.Empty, out string paramKey);
-                header.TryGetValue(fieldKey.Item2, string.Empty, out string paramValue);
-                header.TryGetValue(fieldKey.Item3, string.Empty, out string paramTestValue);
+                param.TryGetValue(fieldKey.Item1, string.Empty, out string paramKey);
+                param.TryGetValue(fieldKey.Item2, string.Empty, out string paramValue);
+                param.TryGetValue(fieldKey.Item3, string.Empty, out string paramTestValue);
                 this.Model.CreateNewEntryRow(entity, rowIndex);
                 this.Model.SetValue($"F{fieldKey.Item1}", paramKey, rowIndex);
                 this.Model.SetValue($"F{fieldKey.Item2}", paramValue, rowIndex);
@@ -417,15 +416,12 @@ namespace Kingdee.BOS.IBPM.PlugIn.ServiceParam
             {
                 dynamicObjectCollection.ToList().ForEach(m =>
                 {
-                    string keyv = ObjectUtils.Object2String(m[key]);
-                    string testValuev = ObjectUtils.Object2String(m[testValueKey]);
+                    string paramKey = ObjectUtils.Object2String(m[key]);
+                    string paramTestValue = ObjectUtils.Object2String(m[testValueKey]);
 
-                    if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(keyv))
+                    if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(paramKey))
                     {
-                        JSONObject header = new JSONObject();
-                        header.Put(key, keyv);
-                        header.Put(testValueKey, testValuev);
-                        keyValue.Add(keyv, testValuev);
+                        keyValue.Add(paramKey, paramTestValue);
                     }
                 });
             }
@@ -435,7 +431,7 @@ namespace Kingdee.BOS.IBPM.PlugIn.ServiceParam
         /// <summary>
         /// 解析占位符，重新设置值
         /// </summary>
-        /// <param name="serviceJsonObject">服务的jspnobject</param>
+        /// <param name="serviceJsonObject">服务的JSONObject</param>
         /// <param name="paramsKey">参数(Head,Body,Url)保存的Key</param>
         /// <param name="valueKey">参数(Head,Body,Url)中，值的Key</param>
         private void SetDynamicTextValue(JSONObject serviceJsonObject, string paramsKey, string valueKey)
@@ -453,7 +449,7 @@ namespace Kingdee.BOS.IBPM.PlugIn.ServiceParam
                 {
                     string testValue = ObjectUtils.GetString(currJson[valueKey]);
                     // 替换字符
-                    testValue = DynamicParsingUtils.RevoleParameterText(testValue);
+                    testValue = DynamicParsingUtils.ResolveParameterText(testValue);
                     currJson[valueKey] = testValue;
                 }
             }

@@ -34,8 +34,8 @@ namespace Kingdee.BOS.IBPM.PlugIn.ServiceParam
             LoadOperationList(formId);
             base.BeforeBindData(e);
 
-            string ServicePara = ObjectUtils.Object2String(View.OpenParameter.GetCustomParameter("ServicePara"));
-            if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(ServicePara))
+            string servicePara = ObjectUtils.Object2String(View.OpenParameter.GetCustomParameter("ServicePara"));
+            if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(servicePara))
             {
                 this.Model.SetValue("FOBJECTTYPEID", formId);
             }
@@ -50,8 +50,8 @@ namespace Kingdee.BOS.IBPM.PlugIn.ServiceParam
         {
             List<PrivateEnumItem> operationComboItems = PlugInHelper.BuildOperationEnumListForInvokeServiceOperation(base.Context, formId);
             View.Model.SetValue("FOperation", "");
-            PrivateComboFieldEditor comboFielView = View.GetControl<PrivateComboFieldEditor>("FOperation");
-            comboFielView.SetComboItems(operationComboItems);
+            PrivateComboFieldEditor comboFieldEditor = View.GetControl<PrivateComboFieldEditor>("FOperation");
+            comboFieldEditor.SetComboItems(operationComboItems);
         }
 
         /// <summary>
@@ -62,7 +62,7 @@ namespace Kingdee.BOS.IBPM.PlugIn.ServiceParam
         {
             string formId = ObjectUtils.Object2String(PlugInHelper.GetBasedataFieldId(this.Model, "FOBJECTTYPEID"));
             string operation = ObjectUtils.Object2String(this.Model.GetValue("FOperation"));
-            Dictionary<string, string> dic = new Dictionary<string, string>();
+            Dictionary<string, string> customParams = new Dictionary<string, string>();
             DynamicObjectCollection dynamicObjectCollection = this.Model.GetEntityDataObject(View.BusinessInfo.GetEntity("FEntity"));
             if (!ListUtils.IsEmpty(dynamicObjectCollection))
             {
@@ -73,14 +73,14 @@ namespace Kingdee.BOS.IBPM.PlugIn.ServiceParam
 
                     if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(paramKey) && !ObjectUtils.IsNullOrEmptyOrWhiteSpace(paramValue))
                     {
-                        dic[paramKey] = paramValue;
+                        customParams[paramKey] = paramValue;
                     }
                 });
             }
             JSONObject items = new JSONObject();
             items.Put("FormId", formId);
             items.Put("OperationCode", operation);
-            items.Put("CustomParams", dic);
+            items.Put("CustomParams", customParams);
             return items;
 
         }
@@ -104,22 +104,21 @@ namespace Kingdee.BOS.IBPM.PlugIn.ServiceParam
             jsonObj.TryGetValue("FormId", string.Empty, out string formId);
             jsonObj.TryGetValue("OperationCode", string.Empty, out string operationCode);
             jsonObj.TryGetValue<JSONObject>("CustomParams", null, out JSONObject customParams);
-            Dictionary<string, object> entryData = customParams;
             this.Model.SetValue("FOBJECTTYPEID", formId);
             this.Model.SetValue("FOperation", operationCode);
 
-            if (ListUtils.IsEmpty(entryData))
+            if (ListUtils.IsEmpty(customParams))
             {
                 return;
             }
 
             int rowIndex = 0;
             Entity entity = View.BusinessInfo.GetEntity("FEntity");
-            foreach (string param in entryData.Keys)
+            foreach (string param in customParams.Keys)
             {
                 this.Model.CreateNewEntryRow(entity, rowIndex);
                 this.Model.SetValue("FParamKey", param, rowIndex);
-                this.Model.SetValue("FParamValue", entryData[param], rowIndex++);
+                this.Model.SetValue("FParamValue", customParams[param], rowIndex++);
             }
         }
 

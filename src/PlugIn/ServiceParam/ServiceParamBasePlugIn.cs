@@ -61,8 +61,7 @@ namespace Kingdee.BOS.IBPM.PlugIn.ServiceParam
             {
                 throw new KDBusinessException("", "参数插件没有构建完整数据包。请检查方法[GetServiceParamJson]。");
             }
-            var servicePara = KDObjectConverter.SerializeObject(this.GetServiceParaData());
-            return servicePara;
+            return KDObjectConverter.SerializeObject(this.GetServiceParaData());
         }
 
         public override void BeforeBindData(EventArgs e)
