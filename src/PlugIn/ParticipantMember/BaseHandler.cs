@@ -82,8 +82,8 @@ namespace Kingdee.BOS.IBPM.PlugIn.ParticipantMember
                 members.AddRange(_members);
                 return members;
             }
-            var row = view.Model.GetEntryRowCount(this.EntityKey);
-            for (int i = 0; i < row; i++)
+            var rowCount = view.Model.GetEntryRowCount(this.EntityKey);
+            for (int i = 0; i < rowCount; i++)
             {
                 DynamicObject data = view.Model.GetValue(this.FieldKey, i) as DynamicObject;
                 var id = data == null ? null : ObjectUtils.Object2String(data[0]);
@@ -111,9 +111,9 @@ namespace Kingdee.BOS.IBPM.PlugIn.ParticipantMember
             {
                 return _members.Count;
             }
-            var row = view.Model.GetEntryRowCount(this.EntityKey);
+            var rowCount = view.Model.GetEntryRowCount(this.EntityKey);
             var count = 0;
-            for (int i = 0; i < row; i++)
+            for (int i = 0; i < rowCount; i++)
             {
                 DynamicObject data = view.Model.GetValue(this.FieldKey, i) as DynamicObject;
                 if (data == null || ObjectUtils.IsNullOrEmptyOrWhiteSpace(data[0]))

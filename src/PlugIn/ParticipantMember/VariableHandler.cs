@@ -66,8 +66,8 @@ namespace Kingdee.BOS.IBPM.PlugIn.ParticipantMember
                 members.AddRange(_members);
                 return members;
             }
-            var row = view.Model.GetEntryRowCount(this.EntityKey);
-            for (int i = 0; i < row; i++)
+            var rowCount = view.Model.GetEntryRowCount(this.EntityKey);
+            for (int i = 0; i < rowCount; i++)
             {
                 var id = ObjectUtils.Object2String(view.Model.GetValue(this.FieldKey, i));
                 if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(id))
@@ -99,9 +99,9 @@ namespace Kingdee.BOS.IBPM.PlugIn.ParticipantMember
             {
                 return _members.Count;
             }
-            var row = view.Model.GetEntryRowCount(this.EntityKey);
+            var rowCount = view.Model.GetEntryRowCount(this.EntityKey);
             var count = 0;
-            for (int i = 0; i < row; i++)
+            for (int i = 0; i < rowCount; i++)
             {
                 var id = ObjectUtils.Object2String(view.Model.GetValue(this.FieldKey, i));
                 if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(id))
@@ -171,13 +171,13 @@ namespace Kingdee.BOS.IBPM.PlugIn.ParticipantMember
             {
                 return;
             }
-            KeyValuePair<string, string> kp = (KeyValuePair<string, string>)data;
+            KeyValuePair<string, string> variable = (KeyValuePair<string, string>)data;
             var refFormId = string.Empty;
             ParticipantType participantType = ParticipantType.None;
             memberRow.Member = new VariableMember()
             {
-                Id = kp.Key,
-                Name = kp.Value,
+                Id = variable.Key,
+                Name = variable.Value,
                 ParticipantType = participantType,
                 RefBDFormId = refFormId
             };
@@ -199,9 +199,9 @@ namespace Kingdee.BOS.IBPM.PlugIn.ParticipantMember
             {
                 return true;
             }
-            var row = view.Model.GetEntryRowCount(this.EntityKey);
+            var rowCount = view.Model.GetEntryRowCount(this.EntityKey);
             var rowNum = 1;
-            for (int i = 0; i < row; i++)
+            for (int i = 0; i < rowCount; i++)
             {
                 var id = ObjectUtils.Object2String(view.Model.GetValue(this.FieldKey, i));
                 if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(id))
@@ -209,7 +209,7 @@ namespace Kingdee.BOS.IBPM.PlugIn.ParticipantMember
                     continue;
                 }
                 ParticipantType participantType = ParticipantType.None;
-                if ((participantType == ParticipantType.None))
+                if (participantType == ParticipantType.None)
                 {
                     view.ShowErrMessage
                         (

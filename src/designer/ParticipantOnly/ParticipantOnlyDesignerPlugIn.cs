@@ -31,7 +31,7 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
             "FPanelDepartment",
             "FPanelVariable"
         };
-        private const string GroupNodeSuff = "group";
+        private const string GroupNodePrefix = "group";
         private const string SessionName_Members = "IBPM_SessionName_Members";
 
         private List<ParticipantTypeInfo> _lstTypeInfo;
@@ -101,8 +101,8 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
         {
             if (StringUtils.EqualsIgnoreCase(e.Key, CtrlKey_FTreeParticipantType))
             {
-                string nodekey = e.NodeId;
-                if (View.LayoutInfo.GetAppearance(nodekey) == null)
+                string nodeKey = e.NodeId;
+                if (View.LayoutInfo.GetAppearance(nodeKey) == null)
                 {
                     return;
                 }
@@ -115,11 +115,11 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
                     ctrl = View.GetControl(key);
                     if (ctrl != null)
                     {
-                        ctrl.Visible = StringUtils.EqualsIgnoreCase(key, nodekey);
+                        ctrl.Visible = StringUtils.EqualsIgnoreCase(key, nodeKey);
                     }
                 }
 
-                RefreshParticipantTree(View, nodekey);
+                RefreshParticipantTree(View, nodeKey);
             }
         }
 
@@ -183,13 +183,13 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
                 };
                 foreach (ParticipantTypeInfo ti in group)
                 {
-                    Core.Metadata.TreeNode index = new Core.Metadata.TreeNode
+                    Core.Metadata.TreeNode typeNode = new Core.Metadata.TreeNode
                     {
                         id = ti.TreeNodeKey.ToString(),
                         text = ti.Name.ToString(),
                         parentid = groupNode.id
                     };
-                    groupNode.children.Add(index);
+                    groupNode.children.Add(typeNode);
                 }
                 treeNodes.Add(groupNode);
 
@@ -202,8 +202,7 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
 
         private string BuildGroupNodeId(int groupIndex)
         {
-            string id = string.Format("{0}-{1}", GroupNodeSuff, groupIndex);
-            return id;
+            return string.Format("{0}-{1}", GroupNodePrefix, groupIndex);
         }
 
 
@@ -337,11 +336,11 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
 
             List<IMember> members = this.GetParticipant();
 
-            /// 在会话里的参数只有刷新才能看到
+            // 在会话里的参数只有刷新才能看到
             this._members.Clear();
             this._members.AddRange(members);
 
-            /// 立即写入会话
+            // 立即写入会话
             this.View.ParentFormView.Session[SessionName_Members] = this._members;
         }
         #endregion
@@ -374,20 +373,20 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
         {
             IDynamicFormView parent = this.View.ParentFormView;
 
-            List<IMember> lstP = new List<IMember>();
+            List<IMember> participants = new List<IMember>();
             foreach (ParticipantTypeInfo ti in this._lstTypeInfo)
             {
                 IDynamicFormView view = ti.MemberHandler.GetMembersEditView(parent)
                         ?? this.View;
-                List<IMember> lst = ti.MemberHandler.GetReceivers(view);
-                foreach (IMember m in lst)
+                List<IMember> receivers = ti.MemberHandler.GetReceivers(view);
+                foreach (IMember m in receivers)
                 {
                     m.ParticipantTypeId = ti.Id;
                 }
-                lstP.AddRange(lst);
+                participants.AddRange(receivers);
             }
 
-            return lstP;
+            return participants;
         }
         #endregion
     }
