@@ -24,7 +24,7 @@ namespace Kingdee.BOS.IBPM.PlugIn
             showPara.OpenStyle.ShowType = Kingdee.BOS.Core.DynamicForm.ShowType.MainNewTabPage;
             showPara.CustomParams.Add("editType", "0");
             showPara.CustomParams.Add("pkValue", procDefId);
-            showPara.CustomParams.Add("domainid", 360.ToString());
+            showPara.CustomParams.Add("domainid", "360");
             showPara.CustomParams.Add("versionId", "");
             view.ShowForm(showPara);
         }
@@ -103,11 +103,11 @@ namespace Kingdee.BOS.IBPM.PlugIn
 
         internal static List<PrivateEnumItem> BuildOperationEnumList(Context ctx, string formId)
         {
-            var operEumList = new List<PrivateEnumItem> { new PrivateEnumItem() };
+            var operationEnumList = new List<PrivateEnumItem> { new PrivateEnumItem() };
             var meta = MetaDataServiceHelper.Load(ctx, formId, true) as FormMetadata;
             if (meta == null)
             {
-                return operEumList;
+                return operationEnumList;
             }
 
             var formOperationAll = BusinessDataServiceHelper.Load(ctx, "BOS_FormOperationType",
@@ -121,7 +121,7 @@ namespace Kingdee.BOS.IBPM.PlugIn
                                         return Convert.ToInt64(m["Id"]);
                                     }).ToList();
             var formOperations = meta.BusinessInfo.GetForm().FormOperations;
-            operEumList.AddRange(formOperations
+            operationEnumList.AddRange(formOperations
             .Where(m =>
             {
                 return m != null && formOperationAll.Contains(m.OperationId) && !ExceptOperations.Contains(m.Operation);
@@ -130,18 +130,18 @@ namespace Kingdee.BOS.IBPM.PlugIn
             {
                 return new PrivateEnumItem { Id = m.Operation, Value = m.Operation, Caption = m.OperationName };
             }));
-            return operEumList;
+            return operationEnumList;
         }
         /// <summary>
         /// 构建调用服务操作集合列表
         /// </summary>
         internal static List<PrivateEnumItem> BuildOperationEnumListForInvokeServiceOperation(Context ctx, string formId)
         {
-            var operEumList = new List<PrivateEnumItem> { new PrivateEnumItem() };
+            var operationEnumList = new List<PrivateEnumItem> { new PrivateEnumItem() };
             var meta = MetaDataServiceHelper.Load(ctx, formId, true) as FormMetadata;
             if (meta == null)
             {
-                return operEumList;
+                return operationEnumList;
             }
 
             var formOperationAll = BusinessDataServiceHelper.Load(ctx, "BOS_FormOperationType",
@@ -165,7 +165,7 @@ namespace Kingdee.BOS.IBPM.PlugIn
 
             long[] whiteList = { 1, 9, 45 };
             formOperations = formOperations.Where(r => whiteList.Contains(r.OperationId) || (r.Name != null && r.Name.StartsWith("IBPM_"))).ToList();
-            operEumList.AddRange(formOperations
+            operationEnumList.AddRange(formOperations
             .Where(m =>
             {
                 return m != null && formOperationAll.Contains(m.OperationId) && !ExceptOperations.Contains(m.Operation);
@@ -174,7 +174,7 @@ namespace Kingdee.BOS.IBPM.PlugIn
             {
                 return new PrivateEnumItem { Id = m.Operation, Value = m.Operation, Caption = m.OperationName };
             }));
-            return operEumList;
+            return operationEnumList;
         }
         /// <summary>
         /// 显示引入单据列表

@@ -37,7 +37,7 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
             }
             else if (StringUtils.EqualsIgnoreCase(e.BarItemKey, "tbEditInfo"))
             {
-                /// 设计模板暂时不展示
+                // 设计模板暂时不展示
             }
             else if (StringUtils.EqualsIgnoreCase(e.BarItemKey, "tbPublish"))
             {
@@ -69,7 +69,7 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
             var sp = new BillShowParameter
             {
                 FormId = "IBPM_ProcDef",
-                /// 目前新建，会导致列表中新的数据不刷新（缓存释放的问题）
+                // 目前新建，会导致列表中新的数据不刷新（缓存释放的问题）
                 Status = Core.Metadata.OperationStatus.VIEW,
                 PKey = pkValue
             };

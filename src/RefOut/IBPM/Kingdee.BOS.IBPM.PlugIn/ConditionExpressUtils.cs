@@ -60,17 +60,17 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
             {
                 return new RuleExpression();
             }
-            string expresssionBak = (formView.Model.GetValue("FExpresssionBak") as string);
+            string expressionBak = (formView.Model.GetValue("FExpresssionBak") as string);
             string filterExpression = (formView.Model.GetValue("FFilterExpression") as string);
             string valueOfFilterSQL = (formView.Model.GetValue("FFilterSQL") as string);
             string filterSQLConvert = FilterSQLToExpression(valueOfFilterSQL);
-            if (!string.IsNullOrWhiteSpace(expresssionBak))
+            if (!string.IsNullOrWhiteSpace(expressionBak))
             {
-                filterSQLConvert = (string.IsNullOrWhiteSpace(filterSQLConvert) ? expresssionBak : (filterSQLConvert + " AND ( " + expresssionBak + " )"));
+                filterSQLConvert = (string.IsNullOrWhiteSpace(filterSQLConvert) ? expressionBak : (filterSQLConvert + " AND ( " + expressionBak + " )"));
             }
             RuleExpression ruleExpression = new RuleExpression();
             ruleExpression.CompiledExpression = filterSQLConvert;
-            ruleExpression.ConditionExpression = expresssionBak;
+            ruleExpression.ConditionExpression = expressionBak;
             ruleExpression.FilterExpression = filterExpression;
             ruleExpression.CustomizeConditionRows = GetCustomizeConditions(view, pageId);
             return ruleExpression;

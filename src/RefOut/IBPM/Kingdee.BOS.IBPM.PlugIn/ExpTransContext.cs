@@ -37,10 +37,10 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
             // 函数表达式
             if (this._dctFuncDesc != null)
             {
-                string str = string.Empty;
-                if (this._dctFuncDesc.TryGetValue(key, out str))
+                string funcDesc;
+                if (this._dctFuncDesc.TryGetValue(key, out funcDesc))
                 {
-                    value = str;
+                    value = funcDesc;
                     return true;
                 }
             }
@@ -59,10 +59,10 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
             if (element is BaseDataField && fieldKeys.Length > 1)
             {
                 string property = fieldKeys[1];
-                var fm = GetBaseDataFieldLinkInfo(element as BaseDataField);
-                if (fm != null)
+                var linkMeta = GetBaseDataFieldLinkInfo(element as BaseDataField);
+                if (linkMeta != null)
                 {
-                    Element propElement = fm.BusinessInfo.GetElement(fieldKeys[1]);
+                    Element propElement = linkMeta.BusinessInfo.GetElement(fieldKeys[1]);
                     if (propElement != null)
                         property = propElement.Name.ToString();
                 }

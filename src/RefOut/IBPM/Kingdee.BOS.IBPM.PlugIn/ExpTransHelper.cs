@@ -17,8 +17,7 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
             if (string.IsNullOrWhiteSpace(formId))
                 return null;
             BusinessInfo info = ((FormMetadata)MetaDataServiceHelper.Load(ctx, formId, true)).BusinessInfo;
-            ExpTransContext expressionContext = new ExpTransContext(info, ctx, dctFuncDesc);
-            return expressionContext;
+            return new ExpTransContext(info, ctx, dctFuncDesc);
         }
 
         /// <summary>
@@ -36,14 +35,13 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
             if (expContext == null)
                 return new LocaleValue();
 
-            string desc = string.Empty;
             // 进行翻译
-            desc = TranslateFormula(expContext, formula);
+            string desc = TranslateFormula(expContext, formula);
 
             return new LocaleValue(desc, ctx.UserLocale.LCID);
         }
 
-        #region 通方法
+        #region 通用方法
         /// <summary>
         /// 翻译公式
         /// </summary>

@@ -63,8 +63,8 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
 				this.View.ShowErrMessage("版本号重复", "", MessageBoxType.Advise);
 				return;
 			}
-			var flowModelById = FlowChartServiceHelper.GetModelById(base.Context, this._procDefId);
-			if (flowModelById == null)
+			var flowModel = FlowChartServiceHelper.GetModelById(base.Context, this._procDefId);
+			if (flowModel == null)
 			{
 				this.View.ShowErrMessage("没找到流程定义", "", MessageBoxType.Advise);
 				return;
@@ -78,8 +78,8 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
 				Version = ObjectUtils.Object2String(this.Model.GetValue("FVersion")),
 				Description = this.Model.GetValue("FDescription") as LocaleValue,
 				EnableStatus = EnableStatus.Disable,
-				DefinitionXml = flowModelById.DefinitionXml,
-				DesignerXml = flowModelById.DesignerXml,
+				DefinitionXml = flowModel.DefinitionXml,
+				DesignerXml = flowModel.DesignerXml,
 				CreatorId = base.Context.UserId,
 				CreateDate = TimeServiceHelper.GetSystemDateTime(base.Context)
 			};
