@@ -42,6 +42,8 @@ namespace Kingdee.BOS.IBPM.PlugIn.Tests
             ((IDynamicFormViewService)page).CustomEvents(page.PageId, "ExpressionChanged", "FQty > 10 and max(FPrice) > CurrentUserId and FCustId.FShortName == 'A'");
             Assert.Equal("FQty > 10 and max(FPrice) > CurrentUserId and FCustId.FShortName == 'A'", page.Model.GetValue("FExpresssionBak"));
             Assert.Equal("数量 > 10 and MAX(单价) > 当前用户 and 客户.简称 == 'A'", page.Model.GetValue("FExpressionDesc"));
+            ((IDynamicFormViewService)page).CustomEvents(page.PageId, "ExpressionChanged", "FQty > Qty and FPrice < maxPrice");
+            Assert.Equal("数量 > Qty and 单价 < maxPrice", page.Model.GetValue("FExpressionDesc"));
 
             page.ClickTreeNode("FSourceTree", "MAX");
             Assert.StartsWith("最大值函数(max)", (string)page.GetControl("FLabelRemarks").Value);
@@ -64,6 +66,8 @@ namespace Kingdee.BOS.IBPM.PlugIn.Tests
             bill.SetValue("FTagetForm", "SAL_SaleOrder");
             Assert.NotNull(bill.GetControl<TreeView>("FSourceTree").RootNode);
             bill.UpdateValue("FFilterGrid", "[" + Row("FBillNo", "338", "SO1,SO2") + "," + Row("FNote", "17", "急") + "," + Row("FNote", "18", "缓") + "," + Row("FDate", "36", "2026-01-01") + "]");
+            ((IDynamicFormViewService)bill).CustomEvents(bill.PageId, "ExpressionChanged", "FQty > minQty");
+            Assert.Equal("数量 > minQty", bill.Model.GetValue("FExpressionDesc"));
             ((IDynamicFormViewService)bill).CustomEvents(bill.PageId, "ExpressionChanged", "FQty > 10");
             Assert.Equal("数量 > 10", bill.Model.GetValue("FExpressionDesc"));
 

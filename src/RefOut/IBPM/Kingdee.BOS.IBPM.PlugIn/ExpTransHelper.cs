@@ -60,7 +60,7 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
                 #region 翻译字段
                 // 根据临时键替换要翻译的属性
                 string[] fields = CalcExprParser.GetExprVariables(formula);
-                List<string> fieldsOrder = fields.OrderByDescending(item => item).ToList();
+                List<string> fieldsOrder = fields.OrderByDescending(item => item.Length).ToList();
 
                 Dictionary<string, string> dctTemp = new Dictionary<string, string>();
                 int idx = 1;

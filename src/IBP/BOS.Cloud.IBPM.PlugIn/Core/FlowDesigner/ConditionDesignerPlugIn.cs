@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.ComponentModel;
+using System.Text.RegularExpressions;
 using Kingdee.BOS.ServiceHelper;
 using Kingdee.BOS.Resource;
 using Kingdee.BOS.Core;
@@ -238,15 +239,15 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
             {
                 if (expression.IndexOf("max") != -1)
                 {
-                    expression = expression.Replace("max", "MAX");
+                    expression = Regex.Replace(expression, @"\bmax\b", "MAX");
                 }
                 if (expression.IndexOf("min") != -1)
                 {
-                    expression = expression.Replace("min", "MIN");
+                    expression = Regex.Replace(expression, @"\bmin\b", "MIN");
                 }
                 if (expression.IndexOf("sum") != -1)
                 {
-                    expression = expression.Replace("sum", "SUM");
+                    expression = Regex.Replace(expression, @"\bsum\b", "SUM");
                 }
             }
             return expression;
