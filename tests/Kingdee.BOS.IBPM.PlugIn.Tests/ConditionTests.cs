@@ -21,7 +21,7 @@ namespace Kingdee.BOS.IBPM.PlugIn.Tests
         public void DesignerBuildsTreeAndGridAndTranslatesFilterAndExpression()
         {
             var page = Open("IBPM_D_Condition", ("FormId", "SAL_SaleOrder"), ("TreeDataSource", TreeDataSource),
-                ("FilterExpression", "[" + Row("FBillNo", "67", "SO1") + "]"), ("ConditionExpression", "CurrentUserId == 1"));
+                ("FilterExpression", "[" + Row("FBillNo", "67", "SO1") + "]"), ("ConditionExpression", "CurrentUserId == 1 and FQty < maxQty"));
             var tree = page.GetControl<TreeView>("FSourceTree");
             Assert.Equal(new[] { "System", "Bill", "Function" }, tree.RootNode.children.Select(n => n.id));
             var customer = tree.RootNode.children[1].children.Single(n => n.id == "FCustId");

@@ -556,7 +556,7 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
             List<string> checkedId = new List<string>();
             foreach (var v in _allExpressionItem)
             {
-                if (_conditionExpression.Contains(v))
+                if (Regex.IsMatch(_conditionExpression, $@"(?<![\w.]){Regex.Escape(v)}(?!\w)"))
                 {
                     checkedId.Add(v);
                 }

@@ -242,7 +242,7 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
             var existConditionItems = new List<string>();
             foreach (var expressionItem in allExpressionItem)
             {
-                if (conditionExpression.Contains(expressionItem))
+                if (Regex.IsMatch(conditionExpression, $@"(?<![\w.]){Regex.Escape(expressionItem)}(?!\w)"))
                 {
                     existConditionItems.Add(expressionItem);
                 }
