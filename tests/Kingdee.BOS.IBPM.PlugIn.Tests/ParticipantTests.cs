@@ -39,6 +39,10 @@ namespace Kingdee.BOS.IBPM.PlugIn.Tests
             var saved = (List<IMember>)FormRuntime.MainPage.Session["IBPM_SessionName_Members"];
             Assert.Equal(new[] { "1001", "2002" }, saved.ConvertAll(m => m.Id));
             Assert.Equal(new[] { "User", "Role" }, saved.ConvertAll(m => m.ParticipantTypeId));
+
+            page.SetValue("FRoleId", null, 0);
+            ((IDynamicFormViewService)page).CustomEvents("FTreeParticipantType", "", "");
+            Assert.Equal("角色(0)", tree.RefreshedNodes["FPanelRole"].text);
         }
 
         [Fact]

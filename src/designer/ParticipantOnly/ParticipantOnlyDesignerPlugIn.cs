@@ -130,7 +130,7 @@ namespace Kingdee.BOS.IBPM.PlugIn.Designer
 
             if (StringUtils.EqualsIgnoreCase(e.Key, CtrlKey_FTreeParticipantType))
             {
-                RefreshParticipantTree(this.View, CtrlKey_FTreeParticipantType);
+                RefreshParticipantTree(this.View, string.Empty);
             }
             else if (StringUtils.EqualsIgnoreCase(e.EventName, "MemberChanged"))
             {
